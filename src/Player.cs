@@ -1,0 +1,905 @@
+using CalmeRel;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Player : Character
+{
+    public float JumpSpeed = 10.0f;
+    public Vector2 MoveSpeed = new Vector2(10.0f, 10.0f);
+
+    [Header("좌우측 최대 허용 위치")]
+    public float AllowedPositionX = 3.35f;
+
+    [Header("바닥 사이 유지 간격")]
+    public float IntervalFromFloor = 0.346f;
+
+    [Space(20)]
+    public Rigidbody2D RigidBody;
+    public BoxCollider2D BoxCollider;
+    public Material MaterialOnPoison;
+    public Animator JumpEffectAnimator;
+    public Animator MoveEffectAnimator;
+
+    private FSMSystem<Player> _fsm = new FSMSystem<Player>();
+    private List<NotiCenter.Canceller> _notiCancellerList = new List<NotiCenter.Canceller>();
+    private eSkillCondition _skillCondition;
+    private int _bestFloorOnThisGame;
+    private int _conditionCountToSkillActivate;
+
+    private bool _muteLandSound = true;
+    private bool _playingToxicMonSound = false;
+
+    public bool LockInput { get; private set; } = false;
+
+    public bool IsOn1F
+    {
+        get
+        {
+            var gameDirector = SceneDirector.Instance as GameSceneDirector;
+            if (null == gameDirector)
+            {
+                return false;
+            }
+
+            if (transform.position.y < gameDirector.Floor1F_PositionY + 0.5f)
+            {
+                return true;
+            }
+
+            return false;
+        }
+    }
+
+    public int StateCode { get { return _fsm.CurrentStateID; } }
+
+    public eSkillEffect ActivatedSkill { get; private set; }
+    public eSkillEffect SkillToActivate { get; private set; }
+    public eSkillShow SkillShow { get; private set; }
+    public float SkillValue1 { get; private set; }
+    public float SkillValue2 { get; private set; }
+
+    public GameInfoRecord CharacterInfo { get; private set; }
+
+    public eCharacterType CharacterType { get; private set; }
+    public string CharacterName { get { return SceneDirector.String.Get("Character", CharacterInfo.GetFieldData<string>("CharacterName")); } }
+
+    public void SetCharacter(eCharacterType type)
+    {
+        if (eCharacterType.Zombie != type)
+        {
+            ChangeCharacterLook(type);
+        }
+
+        CharacterInfo = GameData.CharacterInfo(type);
+        if (null == CharacterInfo)
+        {
+            Debug.LogError("[Player::SetCharacter]Unknown Character Type - " + type);
+        }
+        CharacterType = type;
+    }
+
+    public void ChangeState(int stateCode, float value = 0.0f)
+    {
+        _fsm.ChangeState(stateCode, value);
+    }
+
+    public void ToggleStateLog()
+    {
+        _fsm.ShowDebugLog = !_fsm.ShowDebugLog;
+    }
+
+    public bool IsEnableJump()
+    {
+        if (IsDead())
+        {
+            return false;
+        }
+
+        if (StateCode == PlayerStateCode.Idle ||
+            StateCode == PlayerStateCode.ReadyToJump)
+        {
+            if (!LockInput)
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    public bool IsDead()
+    {
+        if (StateCode == PlayerStateCode.KilledByEnemy ||
+            StateCode == PlayerStateCode.KilledByPosion ||
+            StateCode == PlayerStateCode.WaitingForResurrection)
+        {
+            return true;
+        }
+
+        return false;
+    }
+
+    public bool IsEnablePhysics()
+    {
+        if (null == RigidBody || null == BoxCollider)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    public void DetachPhysics()
+    {
+        Destroy(RigidBody);
+        RigidBody = null;
+
+        Destroy(BoxCollider);
+        BoxCollider = null;
+    }
+
+    public void Jump(float powerRatio = 1.0f)
+    {
+        _fsm.ChangeState(PlayerStateCode.Jump, JumpSpeed * powerRatio, 0.0f);
+    }
+
+    public void GetOnAirballoon()
+    {
+        ChangeState(PlayerStateCode.Idle);
+        RigidBody.gravityScale = 0.0f;
+        RigidBody.velocity = Vector3.zero;
+        LockInput = true;
+        DelegationWorker.CreateReservedJob(1.0f, () =>
+        {
+            SceneDirector.Notification.Send(NotificationCode.GameController.RemoveFloorBehind);
+        });
+    }
+
+    void OnDestroy()
+    {
+        _notiCancellerList.ForEach(canceller => { canceller(); });
+    }
+
+    protected override void Start()
+    {
+        _fsm.AddState(PlayerStateCode.Idle, new PlayerIdleState());
+        _fsm.AddState(PlayerStateCode.ReadyToJump, new PlayerReadyToJumpState());
+        _fsm.AddState(PlayerStateCode.Jump, new PlayerJumpState());
+        _fsm.AddState(PlayerStateCode.Move, new PlayerMoveState());
+        _fsm.AddState(PlayerStateCode.Falling, new PlayerFallingState());
+        _fsm.AddState(PlayerStateCode.JumpToDown, new PlayerJumpToDownState());
+        _fsm.AddState(PlayerStateCode.EscapeDanger, new PlayerEscapeDangerState());
+        _fsm.AddState(PlayerStateCode.KilledByPosion, new PlayerKilledByPoison());
+        _fsm.AddState(PlayerStateCode.KilledByEnemy, new PlayerKilledByEnemy());
+        _fsm.AddState(PlayerStateCode.WaitingForResurrection, new PlayerResurrectionState());
+
+        _fsm.Initialize(this, PlayerStateCode.Idle);
+
+        AddObserver(InputCode.TouchBegan, OnInput);
+        AddObserver(InputCode.SwipeLeft, OnInput);
+        AddObserver(InputCode.SwipeRight, OnInput);
+        AddObserver(InputCode.SwipeUp, OnInput);
+        AddObserver(InputCode.SwipeDown, OnInput);
+        AddObserver(NotificationCode.Player.KilledByEnemy, OnGameOver);
+        AddObserver(NotificationCode.Player.KilledByPoison, OnGameOver);
+        AddObserver(NotificationCode.GameController.StrikedStone, OnStrikedStone);
+
+        ReadyToSkill();
+        ReadyToPlaySound();
+
+        SceneDirector.Notification.Send(NotificationCode.LevelObject.NewFloorCreated, gameObject);
+    }
+
+    private void OnCollisionEnter2D(Collision2D collision)
+    {
+        if ("Floor" == LayerMask.LayerToName(collision.gameObject.layer))
+        {
+            var position_y = collision.gameObject.transform.position.y + IntervalFromFloor;
+            SceneDirector.Notification.Send(NotificationCode.Player.LandedOnFloor, position_y);
+
+            Vector3 currentPos = transform.position;
+            if (PlayerStateCode.Falling == StateCode)
+            {
+                var hit = Physics2D.Raycast(currentPos, Vector2.up, 1.0f, 1 << LayerMask.NameToLayer("Enemy"));
+                if (null == hit.collider)
+                {
+                    Vector3 dustPos = currentPos;
+                    dustPos.y -= 0.25f;
+                    SceneDirector.Instance.ShowDustOnLanding(dustPos);
+                }
+            }
+        }
+        else if ("Stone" == collision.gameObject.tag)
+        {
+            if (transform.position.y > collision.gameObject.transform.position.y)
+            {
+                SceneDirector.Notification.Send(NotificationCode.Player.KilledByEnemy);
+            }
+        }
+    }
+
+    protected override void FixedUpdate()
+    {
+        _fsm.Update();
+
+        if (PlayerStateCode.KilledByEnemy != StateCode)
+        {
+            if (gameObject.transform.position.x > AllowedPositionX)
+            {
+                gameObject.SetPositionX(AllowedPositionX);
+            }
+            else if (gameObject.transform.position.x < -AllowedPositionX)
+            {
+                gameObject.SetPositionX(-AllowedPositionX);
+            }
+        }
+
+        if (null != RigidBody &&
+            RigidBody.velocity.y < -6.0f &&
+            PlayerStateCode.Idle == StateCode)
+        {
+            ChangeState(PlayerStateCode.Falling);
+        }
+    }
+
+    private void OnGameOver(int notiID, object[] parameters)
+    {
+        switch (notiID)
+        {
+            case NotificationCode.Player.KilledByEnemy:
+                if (false == parameters.IsNullOrEmpty())
+                {
+                    var enemy = parameters[0] as GameObject;
+                    if (enemy.transform.position.x > transform.position.x)
+                    {
+                        FlipX(true);
+                    }
+                    else if (enemy.transform.position.x < transform.position.x)
+                    {
+                        FlipX(false);
+                    }
+                }
+                ChangeState(PlayerStateCode.KilledByEnemy);
+                break;
+
+            case NotificationCode.Player.KilledByPoison:
+                ChangeState(PlayerStateCode.KilledByPosion);
+                break;
+        }
+    }
+
+    private void OnStrikedStone(int notiID, object[] parameters)
+    {
+        bool isAttackSuccessed = (bool)parameters[0];
+        if (false == isAttackSuccessed)
+        {
+            LockInput = true;
+            RigidBody.velocity = Vector2.zero;
+            DelegationWorker.CreateReservedJob(0.1f, () =>
+            {
+                if (IsDead())
+                {
+                    return;
+                }
+
+                if (IsEnablePhysics())
+                {
+                    BoxCollider.enabled = false;
+                }
+
+                var position = transform.position;
+                position.y -= 0.75f;
+                gameObject.SetPositionY(position.y);
+                ChangeState(PlayerStateCode.Falling);
+            });
+            DelegationWorker.CreateReservedJob(0.2f, () =>
+            {
+                LockInput = false;
+                if (IsDead())
+                {
+                    return;
+                }
+
+                if (IsEnablePhysics())
+                {
+                    BoxCollider.enabled = true;
+                }
+            });
+        }
+    }
+
+    private void OnInput(int notiID, object[] parameters)
+    {
+        if (true == LockInput)
+        {
+            return;
+        }
+
+        if (_fsm.CurrentStateID == PlayerStateCode.KilledByEnemy ||
+            _fsm.CurrentStateID == PlayerStateCode.KilledByPosion ||
+            _fsm.CurrentStateID == PlayerStateCode.EscapeDanger ||
+            _fsm.CurrentStateID == PlayerStateCode.WaitingForResurrection)
+        {
+            return;
+        }
+
+        switch (notiID)
+        {
+            case InputCode.TouchBegan:
+                if (StateCode == PlayerStateCode.Idle)
+                {
+                    _fsm.ChangeState(PlayerStateCode.ReadyToJump);
+                }
+                break;
+
+            case InputCode.SwipeUp:
+                if (IsEnableJump())
+                {
+                    Jump(1.0f);
+                }
+                break;
+
+            case InputCode.SwipeLeft:
+                if (IsEnableJump())
+                {
+                    _fsm.ChangeState(PlayerStateCode.Move, -MoveSpeed.x, MoveSpeed.y);
+                }
+                break;
+
+            case InputCode.SwipeRight:
+                if (IsEnableJump())
+                {
+                    _fsm.ChangeState(PlayerStateCode.Move, MoveSpeed.x, MoveSpeed.y);
+                }
+                break;
+
+            case InputCode.SwipeDown:
+                if (true == IsOn1F)
+                {
+                    _fsm.ChangeState(PlayerStateCode.Idle);
+                }
+                else
+                {
+                    _fsm.ChangeState(PlayerStateCode.JumpToDown);
+                }
+                break;
+
+            default:
+                break;
+        }
+    }
+
+    private void AddObserver(int notiID, NotiCenter.NotiHandler handler)
+    {
+        _notiCancellerList.Add(SceneDirector.Notification.AddObserver(notiID, handler));
+    }
+
+    public override GameObject ChangeCharacterLook(eCharacterType characterType)
+    {
+        GameObject lookObject = base.ChangeCharacterLook(characterType);
+        if (null != lookObject)
+        {
+            var animator = lookObject.GetComponent<Animator>();
+            LinkedAnimator = animator;
+        }
+
+        return lookObject;
+    }
+
+    public void RotateToY(float seconds)
+    {
+        float firstLookAngle = 180.0f;
+        float secondLookAngle = 360.0f;
+        if (IsLookingToRight)
+        {
+            firstLookAngle = 360.0f;
+            secondLookAngle = 180.0f;
+        }
+
+        float halfSeconds = seconds * 0.5f;
+        LeanTween.rotateY(LookObjectRoot, firstLookAngle, halfSeconds).setEase(LeanTweenType.easeInOutQuad).setOnComplete(() =>
+        {
+            LeanTween.rotateY(LookObjectRoot, secondLookAngle, halfSeconds).setEase(LeanTweenType.easeInOutQuad);
+        });
+    }
+
+    public void ShowRollingDragonJump()
+    {
+        Glow(Colors.WhiteGlow, 0.2f);
+
+        RotateToY(0.25f);
+
+        // Up, Down
+        LeanTween.moveLocal(LookObjectRoot, new Vector3(0.0f, 0.5f, 0.0f), 0.125f).setEase(LeanTweenType.easeInOutQuad).setLoopPingPong().setLoopCount(2);
+
+        // Expand, Collaps
+        LeanTween.scaleX(LookObjectRoot, 0.25f, 0.125f).setEase(LeanTweenType.easeInOutQuad).setLoopPingPong().setLoopCount(2);
+    }
+
+    public void SwingTheBat()
+    {
+        GameObject batObject = GetBatObjectOfHitter();
+        batObject.SetActive(true);
+
+        RotateToY(0.25f);
+
+        Glow(Colors.WhiteGlow, 0.2f);
+
+        float batGlowElapsedSecs = 0.0f;
+        DelegationWorker.CreateJobOnUpdate(0.05f, () =>
+        {
+            batGlowElapsedSecs += Time.deltaTime;
+
+            float strength = Mathf.Lerp(0.0f, 1.0f, batGlowElapsedSecs * 10.0f);
+            batObject.GetComponent<SpriteRenderer>().material.SetFloat("_GlowStrength", strength);
+        });
+
+        DelegationWorker.CreateReservedJob(0.05f, () =>
+        {
+            batObject.SetActive(false);
+        });
+    }
+
+    public void KilledByPosison()
+    {
+        ResetGlow();
+        foreach (var sprite in _spriteRenderers)
+        {
+            sprite.sharedMaterial = MaterialOnPoison;
+        }
+
+        float maxSeconds = 2.0f;
+        float elapsedSeconds = 0.0f;
+        DelegationWorker.CreateJobOnUpdate(2.0f, () =>
+        {
+            elapsedSeconds += Time.deltaTime;
+
+            var seconds = maxSeconds - (maxSeconds - elapsedSeconds);
+            float amount = -0.1f + (0.88f * seconds);
+            MaterialOnPoison.SetFloat("_DissolveAmount", amount);
+        });
+    }
+
+    public void DisableRessurction()
+    {
+        if (eSkillEffect.Resurrection == SkillToActivate)
+        {
+            SkillToActivate = eSkillEffect.None;
+        }
+    }
+
+    public void ReadyToSkill()
+    {
+        _skillCondition = CharacterInfo.GetEnumData<eSkillCondition>("SkillCheck");
+        SkillToActivate = CharacterInfo.GetEnumData<eSkillEffect>("SkillEffect");
+        SkillShow = CharacterInfo.GetEnumData<eSkillShow>("SkillShow");
+        SkillValue1 = CharacterInfo.GetFieldData<float>("SkillValue1");
+        SkillValue2 = CharacterInfo.GetFieldData<float>("SkillValue2");
+
+        switch (_skillCondition)
+        {
+            case eSkillCondition.OnFloor:
+                AddObserver(1090, OnFloor);
+                break;
+
+            case eSkillCondition.OnCoin:
+                AddObserver(NotificationCode.ItemLooting.LootItem, OnItemLooted);
+                break;
+
+            case eSkillCondition.OnHittedStone:
+            case eSkillCondition.OnCollisionToAllType:
+                AddObserver(NotificationCode.GameController.StrikedStone, OnHittedStone);
+                break;
+        }
+
+        AddObserver(NotificationCode.PoisonGas.SpreadPoison, OnDamaged);
+        AddObserver(NotificationCode.SideAttacker.ShootMissile, OnDamaged);
+        AddObserver(NotificationCode.Player.KilledByPoison, OnDead);
+        AddObserver(NotificationCode.Player.KilledByEnemy, OnDead);
+    }
+
+    public void UsedSkill()
+    {
+        ActivatedSkill = eSkillEffect.None;
+        _conditionCountToSkillActivate = 0;
+    }
+
+    private void OnFloor(int notiID, object[] parameters)
+    {
+        var floor = (int)parameters[0];
+        if (floor > _bestFloorOnThisGame)
+        {
+            _bestFloorOnThisGame = floor;
+            ActivateSkill();
+        }
+    }
+
+    private void OnItemLooted(int notiID, object[] parameters)
+    {
+        var type = (eItemType)parameters[0];
+        if (eItemType.Coin == type)
+        {
+            DelegationWorker.CreateReservedJob(0.25f, () =>
+            {
+                ActivateSkill();
+            });
+        }
+    }
+
+    private void OnHittedStone(int notiID, object[] parameters)
+    {
+        ActivateSkill();
+    }
+
+    private void OnDamaged(int notiID, object[] parameters)
+    {
+        if (IsDead())
+        {
+            return;
+        }
+
+        if (eSkillCondition.OnDamged == _skillCondition)
+        {
+            ActivateSkill();
+        }
+
+        if (ActivatedSkill == eSkillEffect.EscapeFromAllAttack)
+        {
+            ChangeState(PlayerStateCode.EscapeDanger);
+        }
+        else
+        {
+            switch (notiID)
+            {
+                case NotificationCode.SideAttacker.ShootMissile:
+                    if (ActivatedSkill == eSkillEffect.EscapeFromSideAttacker)
+                    {
+                        ChangeState(PlayerStateCode.EscapeDanger);
+                    }
+                    else
+                    {
+                        SceneDirector.Notification.Send(NotificationCode.Player.KilledByEnemy, parameters[0]);
+                        if (eSkillCondition.OnCollisionToAllType == _skillCondition)
+                        {
+                            ActivateSkill();
+                        }
+                    }
+                    break;
+
+                case NotificationCode.PoisonGas.SpreadPoison:
+                    if (ActivatedSkill == eSkillEffect.EscapeFromPoisonGas)
+                    {
+                        ChangeState(PlayerStateCode.EscapeDanger);
+                    }
+                    else
+                    {
+                        SceneDirector.Notification.Send(NotificationCode.Player.KilledByPoison, parameters[0]);
+                    }
+                    break;
+            }
+        }
+    }
+
+    private void OnDead(int notiID, object[] parameters)
+    {
+        if (eSkillEffect.Resurrection == SkillToActivate)
+        {
+            Resurrect();
+        }
+        else
+        {
+            SceneDirector.Notification.Send(NotificationCode.GameController.GameOver);
+        }
+    }
+
+    private void ActivateSkill(GameObject skillTargetObject = null)
+    {
+        if (IsDead())
+        {
+            return;
+        }
+
+        if (eSkillEffect.None != ActivatedSkill)
+        {
+            return;
+        }
+
+        _conditionCountToSkillActivate ++;
+
+        if (_conditionCountToSkillActivate < CharacterInfo.GetFieldData<float>("SkillCheckValue"))
+        {
+            return;
+        }
+
+        _conditionCountToSkillActivate = 0;
+
+        switch (SkillToActivate)
+        {
+            case eSkillEffect.EscapeFromSideAttacker:
+            case eSkillEffect.EscapeFromPoisonGas:
+            case eSkillEffect.EscapeFromAllAttack:
+            case eSkillEffect.Resurrection:
+                ActivatedSkill = SkillToActivate;
+                Glow(Colors.YellowGlow, 0.0f);
+                ScaleUpForMoment(0.6f, 0.2f);
+                SoundManager.Instance.PlayEffectSound("Sounds/SFX/Skill/SkillActivated");
+                break;
+
+            case eSkillEffect.GetCoin:
+                ProcessGetCoinSkill();
+                break;
+
+            case eSkillEffect.SlowMovingFloors:
+                MakesMovingFloorsToSlow();
+                break;
+
+            case eSkillEffect.StopLevelObjects:
+                MakesLevelObjectsToStop();
+                break;
+
+            case eSkillEffect.ProjectileToStone:
+                ShootCowboyShot();
+                break;
+        }
+    }
+
+    private void ProcessGetCoinSkill()
+    {
+        float chance = SkillValue2;
+        if (UnityEngine.Random.Range(0.0f, 1.0f) <= chance)
+        {
+            Glow(Colors.YellowGlow, 0.35f);
+            SceneDirector.Notification.Send(NotificationCode.Skill.GetCoin, Mathf.FloorToInt(SkillValue1));
+        }
+    }
+
+    private void MakesMovingFloorsToSlow()
+    {
+        Glow(Colors.YellowGlow, 0.35f);
+        SceneDirector.Notification.Send(NotificationCode.Skill.SlowMovingFloors, this, SkillValue1);
+    }
+
+    private void MakesLevelObjectsToStop()
+    {
+        Glow(Colors.YellowGlow, 0.35f);
+        SceneDirector.Notification.Send(NotificationCode.Skill.StopLevelObjects, this);
+    }
+
+    private void Resurrect()
+    {
+        float currentPositionY = transform.position.y;
+        SceneDirector.Notification.Send(NotificationCode.Skill.ResurrectOnObjectPosition, currentPositionY);
+    }
+
+    private void ShootCowboyShot()
+    {
+        Glow(Colors.YellowGlow, 0.35f);
+        SceneDirector.Notification.Send(NotificationCode.Skill.ShotCowBoyBullet, SkillValue1, SkillValue2);
+    }
+
+    private void ReadyToPlaySound()
+    {
+        AddObserver(NotificationCode.GameScene.Started, OnGameStartBGM);
+        AddObserver(NotificationCode.SkillChracter.Tutorial, OnGameStartBGM);
+
+        AddObserver(NotificationCode.Player.StateMoveStarted, OnPlayerSound);
+        AddObserver(NotificationCode.Player.StateJumpStarted, OnPlayerSound);
+        AddObserver(NotificationCode.Player.StateJumpToDown, OnPlayerSound);
+        AddObserver(NotificationCode.Player.KilledByEnemy, OnPlayerSound);
+        AddObserver(NotificationCode.Player.KilledByPoison, OnPlayerSound);
+        AddObserver(NotificationCode.Skill.SlowMovingFloors, OnPlayerSound);
+        AddObserver(NotificationCode.Skill.StopLevelObjects, OnPlayerSound);
+
+        AddObserver(NotificationCode.CoinPocket.StateJumpStarted, OnCoinPocketSound);
+        AddObserver(NotificationCode.CoinPocket.LandedOnFloor, OnCoinPocketSound);
+
+        AddObserver(NotificationCode.ItemLooting.LootItem, OnItemLootSound);
+        AddObserver(NotificationCode.Skill.GetCoin, OnItemLootSound);
+
+        AddObserver(NotificationCode.GameController.StrikedStone, OnStoneSound);
+        AddObserver(6001, OnPoisonGasSound);
+        AddObserver(5010, OnSideAttackerSignalSound);
+        AddObserver(NotificationCode.ToxicMon.StateJumpToDown, OnToxicMonJumpToDownSound);
+
+        AddObserver(NotificationCode.GameController.ShowEnding, OnEndingBGM);
+
+        SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/BlackGirl_Dead");
+        SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/character01_killed");
+        SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/Piero_Dead");
+        SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/Pig_Dead");
+        SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/WhiteGirl_Dead");
+        SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/zombie_dead");
+    }
+
+    private void OnGameStartBGM(int notiID, object[] parameters)
+    {
+        SoundManager.Instance.PlayBGMWithFadeIn(CharacterInfo.GetResourcePath("BGM"), true);
+
+        AddObserver(NotificationCode.Player.LandedOnFloor, OnPlayerSound);
+    }
+
+    private void OnEndingBGM(int notiID, object[] parameters)
+    {
+        SoundManager.Instance.PlayBGMWithFadeIn("Sounds/BGM/Ending", true);
+    }
+
+    private void OnPlayerSound(int notiID, object[] parameters)
+    {
+        string soundResourcePath = string.Empty;
+
+        switch (notiID)
+        {
+            case NotificationCode.Player.StateMoveStarted:
+                {
+                    soundResourcePath = CharacterInfo.GetResourcePath("MoveSound");
+                }
+                break;
+
+            case NotificationCode.Player.StateJumpStarted:
+            case NotificationCode.Player.StateJumpToDown:
+                {
+                    soundResourcePath = CharacterInfo.GetResourcePath("JumpSound");
+                }
+                break;
+
+            case NotificationCode.Player.LandedOnFloor:
+                {
+                    if (true == _muteLandSound)
+                    {
+                        _muteLandSound = false;
+                    }
+                    else
+                    {
+                        soundResourcePath = "Sounds/SFX/Character/character01_land";
+                    }
+                }
+                break;
+
+            case NotificationCode.Player.KilledByEnemy:
+            case NotificationCode.Player.KilledByPoison:
+                {
+                    soundResourcePath = CharacterInfo.GetResourcePath("DeadSound");
+                }
+                break;
+
+            case NotificationCode.Player.StrikedStone:
+                break;
+
+            case NotificationCode.Skill.SlowMovingFloors:
+            case NotificationCode.Skill.StopLevelObjects:
+                {
+                    soundResourcePath = "Sounds/SFX/Skill/SkillActivated";
+                }
+                break;
+        }
+
+        if (false == soundResourcePath.IsNullOrEmpty())
+        {
+            SoundManager.Instance.PlayEffectSound(soundResourcePath);
+        }
+    }
+
+    private void OnCoinPocketSound(int notiID, object[] parameters)
+    {
+        if (IsDead())
+        {
+            return;
+        }
+
+        string soundResourcePath = string.Empty;
+
+        switch (notiID)
+        {
+            case NotificationCode.CoinPocket.StateJumpStarted:
+                {
+                    soundResourcePath = "Sounds/SFX/LevelObjects/CoinPocket_Jump";
+                }
+                break;
+
+            case NotificationCode.CoinPocket.LandedOnFloor:
+                {
+                    soundResourcePath = "Sounds/SFX/Character/character01_land";
+                }
+                break;
+        }
+
+        if (false == soundResourcePath.IsNullOrEmpty())
+        {
+            var pocketObject = parameters[0] as GameObject;
+            if (10.0f > Mathf.Abs(transform.position.y - pocketObject.transform.position.y))
+            {
+                SoundManager.Instance.PlayEffectSound(soundResourcePath);
+            }
+        }
+    }
+
+    private void OnItemLootSound(int notiID, object[] parameters)
+    {
+        var lootItemType = eItemType.Coin;
+        switch (lootItemType)
+        {
+            case eItemType.Coin:
+                break;
+
+            case eItemType.RewardCoin:
+                SoundManager.Instance.PlayEffectSound("Sounds/SFX/multi_coin_get1");
+                break;
+
+            case eItemType.AdsCoin:
+                SoundManager.Instance.PlayEffectSound("Sounds/SFX/coin_pocketed");
+                break;
+        }
+    }
+
+    private void OnStoneSound(int notiID, object[] parameters)
+    {
+        bool isAttackSuccessed = (bool)parameters[0];
+        if (isAttackSuccessed)
+        {
+            SoundManager.Instance.PlayEffectSound("Sounds/SFX/LevelObjects/StoneDestroy");
+        }
+        else
+        {
+            SoundManager.Instance.PlayEffectSound("Sounds/SFX/LevelObjects/StoneHit");
+        }
+    }
+
+    private void OnPoisonGasSound(int notiID, object[] parameters)
+    {
+        if (IsDead())
+        {
+            return;
+        }
+
+        var postion = (Vector3)parameters[0];
+        if (4.0f >= Mathf.Abs(postion.y - transform.position.y))
+        {
+            SoundManager.Instance.PlayEffectSound("Sounds/SFX/LevelObjects/Poison_Shoot");
+        }
+    }
+
+    private void OnSideAttackerSignalSound(int notiID, object[] parameters)
+    {
+        if (IsDead())
+        {
+            return;
+        }
+
+        var postion = (Vector3)parameters[0];
+        if (6.0f >= Mathf.Abs(postion.y - transform.position.y))
+        {
+            SoundManager.Instance.PlayEffectSound("Sounds/SFX/LevelObjects/MissileBeep");
+        }
+    }
+
+    private void OnToxicMonJumpToDownSound(int notiID, object[] parameters)
+    {
+        if (_playingToxicMonSound)
+        {
+            return;
+        }
+
+        if (IsDead())
+        {
+            return;
+        }
+
+        var postion = (Vector3)parameters[0];
+        if ((8.0f > (postion.y - transform.position.y)) &&
+            (transform.position.y < postion.y))
+        {
+            if (GameSceneDirector.eGameState.ReadyToGame == GameSceneDirector.GameState)
+            {
+                return;
+            }
+
+            _playingToxicMonSound = true;
+            SoundManager.Instance.PlayEffectSound("Sounds/SFX/LevelObjects/dirty_mob");
+            DelegationWorker.CreateReservedJob(1.0f, () =>
+            {
+                _playingToxicMonSound = false;
+            });
+        }
+    }
+}

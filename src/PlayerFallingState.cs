@@ -1,0 +1,11 @@
+public class PlayerFallingState : PlayerLandingStateBase
+{
+    public PlayerFallingState() : base((int)eStateId.Falling) { }
+
+    public override void Enter(Player owner)
+    {
+        base.Enter(owner);
+
+        owner.LinkedAnimator.SetInteger("StateId", 0);
+    }
+}

@@ -1,0 +1,61 @@
+using UnityEngine;
+
+public class PlayerJumpToDownState : PlayerLandingStateBase
+{
+    private Collider2D _disabledCollider = null;
+
+    public PlayerJumpToDownState() : base((int)eStateId.JumpToDown) { }
+    
+    public override void Enter(Player owner)
+    {
+        base.Enter(owner);
+
+        owner.LinkedAnimator.SetInteger("StateId", 2);
+        
+        float rayLength = 0f;
+
+        if(owner.IsEnablePhysics())
+        {
+            rayLength = owner.BoxCollider.size.y;
+
+            SceneDirector.Notification.Send(eNoti.PlayerJumpToDown);
+        }    
+
+        Vector3 startRayPos = owner.transform.position;
+
+        RayCastToDownFloor(startRayPos, rayLength);
+
+        startRayPos.x -= owner.BoxCollider.size.x;
+        RayCastToDownFloor(startRayPos, rayLength);
+
+        startRayPos.x += (owner.BoxCollider.size.x * 2);
+        RayCastToDownFloor(startRayPos, rayLength);
+    }
+
+    public override void Exit(Player owner)
+    {
+        base.Exit(owner);
+
+        if(_disabledCollider != null)
+            _disabledCollider.enabled = true;
+
+        // 착륙 먼지 표시.
+        var dustShowPos = owner.transform.position;
+        dustShowPos.y -= 0.25f;
+
+        SceneDirector.Instance.ShowDustOnLanding(dustShowPos);
+    }
+
+    private void RayCastToDownFloor(Vector3 startRayPosition, float rayLength)
+    {
+        RaycastHit2D hit = Physics2D.Raycast(
+            startRayPosition, Vector2.down,
+            rayLength, 1 << LayerMask.NameToLayer("Floor"));
+
+        if(hit.collider != null)
+        {
+            hit.collider.enabled = false;
+            _disabledCollider = hit.collider;
+        }
+    }
+}

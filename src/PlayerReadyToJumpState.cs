@@ -1,0 +1,34 @@
+public class PlayerReadyToJumpState : FSMState<Player>
+{
+    private float _elapsedTime = 0f;
+    private bool _cameraDown = false;
+    private GameSceneDirector _gameScene;
+
+    public PlayerReadyToJumpState() : base((int)eStateId.Jumpready) { }
+
+    public override void Enter(Player owner)
+    {
+        owner.LinkedAnimator.SetInteger("StateId", 1);
+
+        SceneDirector.Notification.Send(eNoti.PlayerReadyToJump);
+    
+        _gameScene = SceneDirector.Instance as GameSceneDirector;
+    }
+
+    public override void Execute(Player owner)
+    {
+        if(_gameScene.IsHoldingTouch == false && GameSceneDirector.GameState != GameSceneDirector.eGameState.Tutorial)
+            owner.ChangeState(eStateId.Idle, 0);
+    }
+
+    public override void Exit(Player owner)
+    {
+        SceneDirector.Notification.Send(eNoti.PlayerEndReadyToJump);
+
+        if(_cameraDown)
+            SceneDirector.Notification.Send(eNoti.CameraUpDown, false);
+
+        _elapsedTime = 0f;
+        _cameraDown = false;
+    }
+}

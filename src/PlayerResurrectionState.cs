@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class PlayerResurrectionState : FSMState<Player>
+{
+    public PlayerResurrectionState() : base((int)eStateId.Resurrection) { }
+
+    public override void Enter(Player owner)
+    {
+        DelegationWorker.CreateReservedJob(2f, () =>
+        {
+            owner.ChangeState(eStateId.Idle, 0);
+        });
+    }
+
+    public override void Execute(Player owner)
+    {
+    }
+
+    public override void Exit(Player owner)
+    {
+        SceneDirector.Notification.Send(eNoti.OnResurrected, owner.gameObject);
+    }
+}

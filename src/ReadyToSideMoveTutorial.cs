@@ -1,0 +1,49 @@
+using System;
+
+public class ReadyToSideMoveTutorial : FSMState<GameSceneDirector>
+{
+    public ReadyToSideMoveTutorial() : base((int)eTutorialState.ReadyToSideMove) { }
+    
+    private NotiCenter.Canceller _escaperFromTutorialInput;
+
+    public override void Enter(GameSceneDirector owner)
+    {
+        var finger = GuideFinger.Show();
+        finger.Guide(GuideFinger.eGuideType.Touch);
+
+        SceneDirector.Notification.Send(eNoti.TutorialMessage, true
+        ,SceneDirector.String.Get("UI", "TUTORIAL_TOUCH"));
+
+        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+        {
+            var inputType = (InputBroadcaster.eInputType)parameters[0];
+            if(inputType == InputBroadcaster.eInputType.BeginTouch)
+                SceneDirector.Notification.Send(eNoti.PlayerHoldingTouch);
+
+            else if(inputType == InputBroadcaster.eInputType.EndTouch)
+            {
+                SceneDirector.Notification.Send(eNoti.PlayerReleaseInput);
+
+                // Delay release input time.
+                DelegationWorker.CreateReservedJob(0.2f, () =>
+                {
+                    SceneDirector.Notification.Send(eNoti.PlayerReleaseInput);
+                    owner.ProgressNextTutorialStep();
+                });
+            }
+        });
+    }
+
+    public override void Execute(GameSceneDirector owner)
+    {
+    }
+
+    public override void Exit(GameSceneDirector owner)
+    {
+        if(_escaperFromTutorialInput != null)
+        {
+            _escaperFromTutorialInput.Invoke();
+            _escaperFromTutorialInput = null;
+        }
+    }
+}

@@ -1,0 +1,153 @@
+using UnityEngine;
+using CalmeRel;
+
+public class SpringCamera : MonoBehaviour
+{
+    [Header("카메라 기본 높이 값")]
+    public float DefalutCameraY = 0.25f;
+    
+    [Header("카메라가 플레이어를 따라가는 속도")]
+    public float CameraMoveDownSpeed = 0.1f;
+
+    [Header("플레이어 점프시 플레이어를 위로 올려 보내는 증가값")]
+    public float PlayerJumpOffsetY = 0.2f;
+
+    [Header("플레이어를 화면에서 올릴 수 있는 최대값")]
+    public float CameraLimitY = 0.55f;
+    
+    [Header("가만히 있는 플레이어를 쫒아가는 속도")]
+    public float Damp = 0.1f;
+
+    [Header("플레이어가 앉아 있을 때 카메라가 하강하는 강도")]
+    public float HeightOnCrouch = 1.0f;
+
+    [Header("카메라가 하강할 수 있는 최대 너비")]
+    public float MaxHeightOnCameraDown = 2f;
+
+
+    Camera                  _camera;
+    float                   _cameraY;
+    float                   _cameraYOffsetY;
+    bool                    _needsToCameraDown;
+    float                   _cameraYOnCrouch;
+    Transform               _target;
+    Vector3                 destination;
+    Vector3                 _velocity = Vector3.zero;
+    Vector3                 _positionWithoutX = Vector3.zero;
+    float                   _cameraYOffsetYLimit;
+    void Awake()
+    {
+        _cameraYOffsetYLimit = this.CameraLimitY - this.DefalutCameraY;
+
+        _cameraY = this.DefalutCameraY;
+        _camera = GetComponent<Camera>();
+        enabled = false;
+
+        SceneDirector.Notification.AddObserver((int)eNotiID.GAME_OVER,            OnNotification); 
+        SceneDirector.Notification.AddObserver((int)eNotiID.RESTART,              OnNotification); 
+        SceneDirector.Notification.AddObserver((int)eNotiID.RESUME,               OnNotification);
+        SceneDirector.Notification.AddObserver((int)eNotiID.PAUSE_END,            OnNotification);
+        SceneDirector.Notification.AddObserver((int)eNotiID.NEW_RECORD_BEST_FLOOR,OnNotification);
+        SceneDirector.Notification.AddObserver((int)eNotiID.CLOSE_LEVEL,          OnNotification);
+
+        SceneDirector.Notification.AddObserver((int)eNotiID.PLAYER_READY_TO_SHOW,    OnReadyToPlayer);
+        SceneDirector.Notification.AddObserver((int)eNotiID.PLAYER_JUMP,    OnPlayerJump);
+        SceneDirector.Notification.AddObserver((int)eNotiID.TURNON_CAMERA_DOWN,    OnCameraDown);
+    }
+
+    void OnNotification(int notiID, params object[] parameters)
+    {
+        switch (notiID)
+        {
+            case (int)eNotiID.RESTART:
+            case (int)eNotiID.NEW_RECORD_BEST_FLOOR:
+            case (int)eNotiID.CLOSE_LEVEL:
+            case (int)eNotiID.GAME_OVER:
+                this.enabled = false;
+                break;
+
+            case (int)eNotiID.RESUME:
+            case (int)eNotiID.RESUME_TIMEOVER:
+            case (int)eNotiID.PAUSE_END:
+                this.enabled = true;
+                break;
+        }
+    }
+    //플레이어가 점프시 높게 보는 화면
+    void OnPlayerJump(int notiID, params object[] parameters)
+    {
+        var playerYPos = (float)parameters[0];
+        if(playerYPos < 0)
+        {
+            return;
+        }
+        _cameraYOnCrouch = 0;
+        DelegationWorker.CreateJobOnUpdate(0.125f, () => 
+        {
+            this._cameraYOffsetY += this.PlayerJumpOffsetY * Time.fixedDeltaTime;
+            DelegationWorker.CreateJobOnUpdate(0.125f, () => 
+            {
+                this._cameraYOffsetY -= this.PlayerJumpOffsetY * Time.fixedDeltaTime;
+            });
+        });
+    }
+
+    void OnCameraDown(int notiID, params object[] parameters)
+    {
+       this._needsToCameraDown = (bool)parameters[0];
+    }
+
+    void OnReadyToPlayer(int notiID, params object[] parameters)
+    {
+        if(parameters.IsNullOrEmpty() == true)
+        {
+            return;
+        }
+        GameObject target = parameters[0] as GameObject;
+        _target = target.transform;
+        this.enabled = true;
+    }
+
+    void UpdateOnCameraDown()
+    {
+        if(_needsToCameraDown)
+        {
+            this._cameraYOnCrouch += HeightOnCrouch * Time.fixedDeltaTime;
+            if(_cameraYOnCrouch > MaxHeightOnCameraDown)
+            {
+                this._cameraYOnCrouch = MaxHeightOnCameraDown;
+            }
+        } 
+        else
+        {
+            this._cameraYOnCrouch -= HeightOnCrouch * Time.fixedDeltaTime;
+            if(_cameraYOnCrouch < 0)
+            {
+                this._cameraYOnCrouch = 0;
+            }
+        }
+    }
+    protected void Update()
+    {        
+        UpdateOnCameraDown();
+
+        _cameraY = DefalutCameraY + _cameraYOffsetY + _cameraYOnCrouch; 
+        if(_cameraY >= this.CameraLimitY)
+        {
+            _cameraY = this.CameraLimitY;
+            _cameraYOffsetY = _cameraYOffsetYLimit;
+        }         
+        Vector3 diff = _target.position - _camera.ViewportToWorldPoint(new Vector3(0, _cameraY, 2.0f));
+        Vector3 dest = this.transform.position + diff;
+        _positionWithoutX.y = this.transform.position.y;
+        _positionWithoutX.z = this.transform.position.z;
+        dest.x = 0;
+        transform.position = Vector3.SmoothDamp( _positionWithoutX, dest, ref _velocity, Damp);      
+        _cameraYOffsetY -= Time.deltaTime * CameraMoveDownSpeed;  
+        if(_cameraYOffsetY < 0)
+        {
+            _cameraYOffsetY = 0;
+        }
+    }
+    
+}
