@@ -15,7 +15,7 @@ public class BestRecordLine : MonoBehaviour
 
         SceneDirector.Notification.AddObserver((int)eNotiID.GAME_OVER, (notiID, parameters) => 
         {            
-            int bestRecordFloor = (int)parameters[0];
+            int bestRecordFloor = (SceneDirector.Instance as GameSceneDirector).User.BestRecord;
             if(bestRecordFloor < 3)
             {
                 return;

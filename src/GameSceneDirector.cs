@@ -75,7 +75,7 @@ public class GameSceneDirector : SceneDirector
     private float _bgTripleHeight = 0f;
     private int _resurrectionCount = 0;
     private bool _reservedGameStart = false;
-    private eCharacterType _selectedCharacter = eCharacterType.Worker;
+    private eCharacterType _selectedCharacter = eCharacterType.Edge;
     private int _recentStageClearReward = 0;
     private FSMSystem<GameSceneDirector> _tutorialFSM = new FSMSystem<GameSceneDirector>();
     private System.Action _tutorialFsmUpdateCanceller = null;

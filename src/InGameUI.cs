@@ -262,7 +262,7 @@ public class InGameUI : MonoBehaviour {
     if (this._user.MutedBgmSound) {
       this.SettingPopup.BgmSoundDisabledIcon.SetActive(true);
     }
-    if (Notifications.DataPrivacyConsent == ConsentStatus.Revoked) {
+    if (EasyMobile.Notifications.DataPrivacyConsent == ConsentStatus.Revoked) {
       // Push off
       this.SettingPopup.AlarmDisabledIcon.SetActive(true);
     } else {
@@ -323,15 +323,15 @@ public class InGameUI : MonoBehaviour {
       }
 
       // Remove this callback
-      Notifications.DataPrivacyConsentUpdated -= privacyUpdated;
+      EasyMobile.Notifications.DataPrivacyConsentUpdated -= privacyUpdated;
     };
-    Notifications.DataPrivacyConsentUpdated += privacyUpdated;
+    EasyMobile.Notifications.DataPrivacyConsentUpdated += privacyUpdated;
 
     // Invoke consent update
-    if (Notifications.DataPrivacyConsent == ConsentStatus.Revoked) {
-      Notifications.GrantDataPrivacyConsent();
+    if (EasyMobile.Notifications.DataPrivacyConsent == ConsentStatus.Revoked) {
+      EasyMobile.Notifications.GrantDataPrivacyConsent();
     } else {
-      Notifications.RevokeDataPrivacyConsent();
+      EasyMobile.Notifications.RevokeDataPrivacyConsent();
     }
   }
 
@@ -340,7 +340,7 @@ public class InGameUI : MonoBehaviour {
 
     MessagePopup.YesOrNo(SceneDirector.String.Get("UI", "SETTING_LOGOUT_MESSAGE"), ()=> {
       // Cancel set alarms
-      Notifications.CancelAllPendingLocalNotifications();
+      EasyMobile.Notifications.CancelAllPendingLocalNotifications();
 
       // 배경 음악 중지
       SoundManager.Instance.StopBGM();

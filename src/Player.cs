@@ -5,6 +5,15 @@ using UnityEngine;
 
 public class Player : Character
 {
+    // States other objects compare with StateCode (same values as eStateId)
+    public enum eState
+    {
+        Boosting = -1,
+        Jumping = eStateId.Jump,
+        UpperDragonJump = eStateId.EscapeDanger,
+        RessurctionStart = eStateId.Resurrection,
+    }
+
     public float JumpSpeed = 10.0f;
     public Vector2 MoveSpeed = new Vector2(10.0f, 10.0f);
 

@@ -73,7 +73,7 @@ public class SoundManager : MonoBehaviour
         }
     }
 
-    public void MuteBGM(bool flag)
+    public void MuteBGM(bool flag = true)
     {
         m_muteEffect = flag;
         m_currentBGM.mute = flag;
@@ -139,7 +139,7 @@ public class SoundManager : MonoBehaviour
         m_playMode = EPlayMode.StopWithFadeOut;
     }
 
-    public void MuteEffectSound(bool flag)
+    public void MuteEffectSound(bool flag = true)
     {
         m_muteEffect = flag;
         if (m_muteEffect == true)

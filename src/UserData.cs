@@ -969,13 +969,13 @@ public class UserData
     }
     void RegisterLocalPushToNextGift()
     {
-        if(UnityExtension.IsMobileDevice() && Notifications.DataPrivacyConsent == ConsentStatus.Granted)
+        if(UnityExtension.IsMobileDevice() && EasyMobile.Notifications.DataPrivacyConsent == ConsentStatus.Granted)
         {
             var content = new NotificationContent();
             content.title = SceneDirector.String.Get("UI", "PUSH_TITLE");
             content.subtitle = SceneDirector.String.Get("UI", "PUSH_SUBTITLE");
             content.body = SceneDirector.String.Get("UI", "PUSH_MESSAGE");
-            Notifications.ScheduleLocalNotification(new TimeSpan(GameData.BM.HoursToNextGift, 0, 0), content);
+            EasyMobile.Notifications.ScheduleLocalNotification(new TimeSpan(GameData.BM.HoursToNextGift, 0, 0), content);
         }
     }
     #endregion
