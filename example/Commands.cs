@@ -89,7 +89,15 @@ public class Commands
         }
         foreach (var image in Host.FindAll<Image>())
         {
-            if (image.sprite != null) _output.WriteLine($"{Host.PathOf(image.gameObject)}: [{image.sprite.name}]");
+            if (image.sprite != null && image.color.a > 0.05f) _output.WriteLine($"{Host.PathOf(image.gameObject)}: [{image.sprite.name}]");
+        }
+        var camera = SceneDirector.Instance?.LinkedMainCamera;
+        foreach (var box in Host.FindAll<BoxCollider2D>().OrderByDescending(b => b.transform.position.y))
+        {
+            var center = box.transform.TransformPoint(box.offset);
+            var scale = box.transform.lossyScale;
+            if (!box.enabled || box.GetComponent<Player>() != null || camera == null || Mathf.Abs(center.y - camera.transform.position.y) > camera.orthographicSize + 1f) continue;
+            _output.WriteLine($"world: {box.gameObject.name.Replace("(Clone)", "")} at ({center.x:F2}, {center.y:F2}) size {box.size.x * Mathf.Abs(scale.x):F2}x{box.size.y * Mathf.Abs(scale.y):F2}");
         }
         var player = UnityEngine.Object.FindObjectOfType<Player>();
         if (player == null) return;

@@ -57,7 +57,7 @@ public static class Prefabs
 
         var player = root.AddComponent<Player>();
         player.JumpSpeed = 10f;
-        player.MoveSpeed = new Vector2(10f, 6f);
+        player.MoveSpeed = new Vector2(4f, 6f);
         player.AllowedPositionX = 3.35f;
         player.IntervalFromFloor = (FloorHeight + PlayerHeight) * 0.5f;
         player.RigidBody = body;

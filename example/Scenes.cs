@@ -62,7 +62,7 @@ public static class Scenes
         camera.gameObject.AddComponent<SpringCamera>();
 
         var river = Build.Object("PoisonRiver");
-        river.transform.position = new Vector3(0, -9f, 0);
+        river.transform.position = new Vector3(0, -13f, 0);
         Build.Box(river, 8f, 8f, trigger: true);
         Build.Body(river, 0f);
         river.AddComponent<PoisonRiver>();

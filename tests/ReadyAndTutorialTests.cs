@@ -33,7 +33,7 @@ public class ReadyAndTutorialTests
         play.Run("touch", "wait 1.5", "release", "wait 3");        // Down: the side attacker fires over the player
         play.Run("touch", "release", "wait 2");                    // ReadyToSideMove: jump to 3F
         Assert.Contains("Swipe left or right", play.Screen());
-        play.Run("swipe left", "wait 1", "swipe right", "wait 1"); // SideMove: the two coins
+        play.Run("swipe left", "wait 1", "swipe right", "wait 1", "swipe right", "wait 1"); // SideMove: the two coins
         Assert.Contains("Swipe down", play.Screen());
         play.Run("swipe down", "wait 1");                          // DownJump
         Assert.Contains("floor 2,", play.Screen());
