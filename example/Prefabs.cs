@@ -33,7 +33,7 @@ public static class Prefabs
         Host.RegisterPrefab("Prefabs/LevelObjects/PoisonGasObject", PoisonGas);
         Host.RegisterPrefab("Prefabs/LevelObjects/SideAttackerSignal", root => Animated(root, "Signal"));
         Host.RegisterPrefab("Prefabs/LevelObjects/ToxicMonObject", ToxicMon);
-        Host.RegisterPrefab("Prefabs/Item/Coin", root => Item<Coin>(root, 0.6f));
+        Host.RegisterPrefab("Prefabs/Item/Coin", root => Item<Coin>(root, 0.8f));
         Host.RegisterPrefab("Prefabs/Item/CoinPocketObject", root => Item<CoinPocket>(root, 0.7f));
         Host.RegisterPrefab("Prefabs/AirBalloon", root => Item<AirBalloon>(root, 2f));
         Host.RegisterPrefab("Prefabs/CowboyShot", root => Item<CowboyShot>(root, 0.3f));
@@ -57,7 +57,7 @@ public static class Prefabs
 
         var player = root.AddComponent<Player>();
         player.JumpSpeed = 10f;
-        player.MoveSpeed = new Vector2(4f, 6f);
+        player.MoveSpeed = new Vector2(2f, 6f);
         player.AllowedPositionX = 3.35f;
         player.IntervalFromFloor = (FloorHeight + PlayerHeight) * 0.5f;
         player.RigidBody = body;
