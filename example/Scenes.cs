@@ -162,6 +162,15 @@ public static class Scenes
         var root = Build.UI("SettingPopup", canvas, false).transform;
         var functions = Build.UI("Functions", root).transform;
         var languages = Build.UI("Languages", root, false).transform;
+        foreach (var button in new[] { "BGM", "SFX", "Language", "Alarm", "Logout", "StaffRoll", "CloudSave", "CloudLoad", "RestorePurchases" })
+        {
+            Build.Button(button, functions, "[" + button + "]");
+        }
+        Build.Button("Close", root, "[Close]");
+        var korean = Build.Button("Korean", languages, "[한국어]");
+        korean.transform.localPosition = new Vector3(-150, 0, 0);
+        var english = Build.Button("English", languages, "[English]");
+        english.transform.localPosition = new Vector3(150, 0, 0);
         return new SettingPopup
         {
             RootObject = root.gameObject,
@@ -170,8 +179,8 @@ public static class Scenes
             SfxSoundDisabledIcon = Build.Button("SfxOff", functions, "(sfx off)", false),
             BgmSoundDisabledIcon = Build.Button("BgmOff", functions, "(bgm off)", false),
             AlarmDisabledIcon = Build.Button("AlarmOff", functions, "(alarm off)", false),
-            KoreanButtonObject = Build.Button("Korean", languages, "[한국어]"),
-            EnglishButtonObject = Build.Button("English", languages, "[English]"),
+            KoreanButtonObject = korean,
+            EnglishButtonObject = english,
             SelectedLanguageIconObject = Build.Picture("Selected", languages).gameObject,
             StaffRollLabel = Build.Label("StaffRoll", root, "", false),
         };

@@ -95,10 +95,13 @@ namespace UnityEngine
         // Stand-in inspection: the last clip played as a one-shot.
         public AudioClip LastOneShot { get; private set; }
 
-        public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
+        private bool _paused;
+
+        public void Play() { isPlaying = clip != null; _paused = false; }
+        public void Stop() { isPlaying = false; _paused = false; }
+        // As in Unity: only a playing source pauses, and UnPause resumes only a paused one.
+        public void Pause() { _paused |= isPlaying; isPlaying = false; }
+        public void UnPause() { isPlaying |= _paused; _paused = false; }
         public void PlayOneShot(AudioClip clip) => LastOneShot = clip;
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
