@@ -36,7 +36,7 @@ namespace UnityEngine.Hosting
         public static string PersistentDataPath
         {
             get => Application.persistentDataPath;
-            set { Application.persistentDataPath = value; PlayerPrefs.Reload(); }
+            set { Application.persistentDataPath = value; System.IO.Directory.CreateDirectory(value); PlayerPrefs.Reload(); }
         }
 
         public static bool QuitRequested => Application.QuitRequested;
