@@ -91,6 +91,13 @@ public class Commands
         {
             if (image.sprite != null) _output.WriteLine($"{Host.PathOf(image.gameObject)}: [{image.sprite.name}]");
         }
+        // A shown character's look (character select, gacha): its last look object and material.
+        foreach (var character in Host.FindAll<Character>().Where(c => !(c is Player)))
+        {
+            var root = character.LookObjectRoot.transform;
+            var look = root.GetChild(root.childCount - 1);
+            _output.WriteLine($"{Host.PathOf(character.gameObject)}: {look.name} ({look.GetComponentInChildren<SpriteRenderer>().sharedMaterial.name})");
+        }
         var player = UnityEngine.Object.FindObjectOfType<Player>();
         if (player == null) return;
         string floor = SceneDirector.Instance is GameSceneDirector game ? "floor " + game.PlayerFloor + ", " : "";
