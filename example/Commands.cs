@@ -99,6 +99,13 @@ public class Commands
             if (!box.enabled || box.GetComponent<Player>() != null || camera == null || Mathf.Abs(center.y - camera.transform.position.y) > camera.orthographicSize + 1f) continue;
             _output.WriteLine($"world: {box.gameObject.name.Replace("(Clone)", "")} at ({center.x:F2}, {center.y:F2}) size {box.size.x * Mathf.Abs(scale.x):F2}x{box.size.y * Mathf.Abs(scale.y):F2}");
         }
+        // A shown character's look (character select, gacha): its last look object and material.
+        foreach (var character in Host.FindAll<Character>().Where(c => !(c is Player)))
+        {
+            var root = character.LookObjectRoot.transform;
+            var look = root.GetChild(root.childCount - 1);
+            _output.WriteLine($"{Host.PathOf(character.gameObject)}: {look.name} ({look.GetComponentInChildren<SpriteRenderer>().sharedMaterial.name})");
+        }
         var player = UnityEngine.Object.FindObjectOfType<Player>();
         if (player == null) return;
         string floor = SceneDirector.Instance is GameSceneDirector game ? "floor " + game.PlayerFloor + ", " : "";
