@@ -31,6 +31,7 @@ namespace UnityEngine
         private static int s_suspended;
         private static long s_order;
         private static float s_fixedAccumulator;
+        private const int RequestWaitMilliseconds = 15000;
 
         // ---------------------------------------------------------------- objects
 
@@ -374,7 +375,7 @@ namespace UnityEngine
             }
 
             foreach (var behaviour in Running()) if (behaviour._enabledState) Send(behaviour, "Update");
-            StepCoroutines(seconds);
+            StepCoroutines();
             AfterUpdate?.Invoke(Time.deltaTime);
 
             foreach (var obj in s_destroyQueue.ToList()) DestroyNow(obj);
@@ -464,7 +465,7 @@ namespace UnityEngine
             if (coroutine._routine.Current is WaitForSeconds wait) coroutine._resumeTime = Time.time + wait._seconds;
         }
 
-        private static void StepCoroutines(float frameSeconds)
+        private static void StepCoroutines()
         {
             foreach (var coroutine in s_coroutines.ToList())
             {
@@ -476,8 +477,9 @@ namespace UnityEngine
                 {
                     case WaitForSeconds _: ready = Time.time >= coroutine._resumeTime; break;
                     case AsyncOperation operation:
-                        // While a request is pending the frames follow the clock, so waits measure real time.
-                        if (!operation.isDone) operation.Wait((int)(frameSeconds * 1000));
+                        // A pending request is waited for within the frame (it times out on its own),
+                        // so its answer comes at the same point of game time on every run.
+                        if (!operation.isDone) operation.Wait(RequestWaitMilliseconds);
                         ready = operation.isDone;
                         break;
                     case Coroutine inner: ready = inner._done; break;
