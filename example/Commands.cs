@@ -105,5 +105,6 @@ public class Commands
         string state = typeof(eStateId).GetFields().FirstOrDefault(f => (int)f.GetValue(null) == player.StateCode)?.Name ?? player.StateCode.ToString();
         var position = player.transform.position;
         _output.WriteLine($"player: {player.CharacterType}, {floor}state {state}, at ({position.x:F2}, {position.y:F2})");
+        if (player.ActivatedSkill != eSkillEffect.None) _output.WriteLine($"skill: {player.ActivatedSkill} activated");
     }
 }

@@ -97,11 +97,13 @@ public static class Scenes
     {
         var root = Build.UI("HUD", canvas).transform;
         var floorGroup = Build.UI("FloorGroup", root);
+        var dim = Build.Picture("Dim", root);
+        dim.sprite = new Sprite { name = "Dim" };    // the full-screen dim (and the skill's blink)
         return new HUD
         {
             RootObject = root.gameObject,
             FloorGroupObject = floorGroup,
-            Dim = Build.Picture("Dim", root),
+            Dim = dim,
             CoinSprite = Build.Picture("CoinIcon", root),
             CoinLabel = Build.Label("Coin", root),
             FloorLabel = Build.Label("Floor", floorGroup.transform),
