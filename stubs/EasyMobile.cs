@@ -48,8 +48,6 @@ namespace EasyMobile
     internal class LocalUser : ILocalUser
     {
         public string id { get; internal set; }
-        public string userName => id;
-        public bool authenticated => true;
     }
 
     public static class GameServices
@@ -149,14 +147,13 @@ namespace EasyMobile
         }
     }
 
-    public enum RewardedAdNetwork { None, AdColony, AdMob, AppLovin, Chartboost, FacebookAudience, IronSource, MoPub, TapJoy, UnityAds }
+    public enum RewardedAdNetwork { AdMob, UnityAds }
 
     public sealed class AdPlacement
     {
         public string Name { get; }
         private AdPlacement(string name) { Name = name; }
 
-        public static readonly AdPlacement Default = new AdPlacement("Default");
         public static readonly AdPlacement GameOver = new AdPlacement("GameOver");
     }
 
@@ -178,7 +175,6 @@ namespace EasyMobile
     public class IAPProduct
     {
         public string Name { get; internal set; }
-        public string Id => Name;
         public string Price { get; internal set; }
     }
 

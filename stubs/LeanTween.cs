@@ -7,7 +7,7 @@ using UnityEngine;
 
 public enum LeanTweenType
 {
-    notUsed, linear, easeInQuad, easeOutQuad, easeInOutQuad, easeInBack, easeOutBack, easeInOutBack,
+    linear, easeInQuad, easeOutQuad, easeInOutQuad, easeOutBack, easeInOutBack,
     easeOutElastic, easeInOutElastic, easeOutBounce,
 }
 
@@ -139,7 +139,6 @@ public static class LeanTween
 
     public static void cancel(GameObject gameObject) => s_tweens.RemoveAll(t => t._target == gameObject);
     public static void cancel(GameObject gameObject, int uniqueId) => s_tweens.RemoveAll(t => t._target == gameObject && t.id == uniqueId);
-    public static bool isTweening(GameObject gameObject) => s_tweens.Exists(t => t._target == gameObject);
 
     internal static float Ease(LeanTweenType type, float t)
     {
@@ -149,7 +148,6 @@ public static class LeanTween
             case LeanTweenType.easeInQuad: return t * t;
             case LeanTweenType.easeOutQuad: return t * (2f - t);
             case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t;
-            case LeanTweenType.easeInBack: return t * t * ((back + 1f) * t - back);
             case LeanTweenType.easeOutBack: t -= 1f; return t * t * ((back + 1f) * t + back) + 1f;
             case LeanTweenType.easeInOutBack:
                 {

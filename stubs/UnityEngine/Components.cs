@@ -9,7 +9,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize { get; set; } = 5f;
-        public bool orthographic { get; set; } = true;
         public Color backgroundColor { get; set; } = Color.black;
 
         private float HalfHeight => orthographicSize;
@@ -43,20 +42,11 @@ namespace UnityEngine
     {
         [NonSerialized] private readonly Dictionary<string, int> _integers = new Dictionary<string, int>();
 
-        // Stand-in inspection: the last state played and the last trigger set.
-        public string CurrentStateName { get; private set; } = "";
-        public string LastTrigger { get; private set; } = "";
-
         public void SetInteger(string name, int value) => _integers[name] = value;
         public int GetInteger(string name) => _integers.TryGetValue(name, out var value) ? value : 0;
-        public void SetTrigger(string name) => LastTrigger = name;
-        public void Play(string stateName) => CurrentStateName = stateName;
-
-        public void Rebind()
-        {
-            _integers.Clear();
-            CurrentStateName = LastTrigger = "";
-        }
+        public void SetTrigger(string name) { }
+        public void Play(string stateName) { }
+        public void Rebind() => _integers.Clear();
     }
 
     public class Renderer : Component
@@ -78,7 +68,7 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public Vector2 size { get; set; } = Vector2.one;
+        public Vector2 size { get; set; } = new Vector2(1, 1);
     }
 
     public class AudioListener : Behaviour { }
@@ -112,11 +102,10 @@ namespace UnityEngine
         private float _velocityXMultiplier = 1f;
 
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
 
-        public void Play() { isPlaying = true; isPaused = false; }
-        public void Pause() { isPlaying = false; isPaused = true; }
-        public void Stop() { isPlaying = false; isPaused = false; }
+        public void Play() => isPlaying = true;
+        public void Pause() => isPlaying = false;
+        public void Stop() => isPlaying = false;
 
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
 

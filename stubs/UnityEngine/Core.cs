@@ -13,35 +13,32 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16,
+        OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxEditor = 16,
     }
 
-    public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Japanese = 22, Korean = 23, Unknown = 42 }
+    public enum SystemLanguage { English = 10, Korean = 23, Unknown = 42 }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Time
     {
-        private static float s_deltaTime, s_unscaledDeltaTime;
+        private static float s_deltaTime;
 
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => InFixedStep ? fixedDeltaTime : s_deltaTime;
-        public static float unscaledDeltaTime => s_unscaledDeltaTime;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
 
         internal static bool InFixedStep;
 
         internal static void Advance(float seconds)
         {
-            s_unscaledDeltaTime = seconds;
             s_deltaTime = seconds * timeScale;
             unscaledTime += seconds;
             time += s_deltaTime;
@@ -50,7 +47,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_deltaTime = s_unscaledDeltaTime = time = unscaledTime = 0f;
+            s_deltaTime = time = unscaledTime = 0f;
             frameCount = 0;
             timeScale = 1f;
             InFixedStep = false;
@@ -73,7 +70,7 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxEditor;
         public static SystemLanguage systemLanguage { get; internal set; } = SystemLanguage.English;
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "unity-standin");
-        public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
 
         internal static bool QuitRequested;
@@ -98,7 +95,6 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class PlayerPrefs
@@ -130,13 +126,10 @@ namespace UnityEngine
         public static void DeleteAll() => Values.Clear();
 
         public static void SetInt(string key, int value) => Values[key] = new[] { "i", value.ToString() };
-        public static void SetFloat(string key, float value) => Values[key] = new[] { "f", value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) };
         public static void SetString(string key, string value) => Values[key] = new[] { "s", value };
 
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && v[0] == "i" ? int.Parse(v[1]) : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Values.TryGetValue(key, out var v) && v[0] == "f" ? float.Parse(v[1], System.Globalization.CultureInfo.InvariantCulture) : defaultValue;
         public static string GetString(string key, string defaultValue = "") =>
             Values.TryGetValue(key, out var v) && v[0] == "s" ? v[1] : defaultValue;
 
@@ -149,7 +142,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        internal static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        private static readonly string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
         private static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 
         internal static void Reset() => s_cache.Clear();
@@ -304,7 +297,6 @@ namespace UnityEngine
         public Material(Material source) : this(source.name) { CopyFrom(source); }
 
         public void SetFloat(string propertyName, float value) => _floats[propertyName] = value;
-        public float GetFloat(string propertyName) => _floats.TryGetValue(propertyName, out var v) ? v : 0f;
         public void SetColor(string propertyName, Color value) => _colors[propertyName] = value;
         public Color GetColor(string propertyName) => _colors.TryGetValue(propertyName, out var v) ? v : Color.white;
 

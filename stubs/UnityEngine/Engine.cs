@@ -445,11 +445,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var coroutine in s_coroutines.Where(c => c._owner == owner)) coroutine._done = true;
-        }
-
         private static void Advance(Coroutine coroutine)
         {
             try

@@ -10,7 +10,7 @@ namespace UnityEngine.Hosting
 {
     public static class Host
     {
-        public static float FrameSeconds { get; set; } = 1f / 30f;
+        private const float FrameSeconds = 1f / 30f;
         public static bool EchoLogs { get; set; } = true;
         public static List<string> Logs { get; } = new List<string>();
         public static int ErrorCount { get; private set; }
@@ -30,8 +30,6 @@ namespace UnityEngine.Hosting
 
         public static RuntimePlatform Platform { get => Application.platform; set => Application.platform = value; }
         public static SystemLanguage SystemLanguage { get => Application.systemLanguage; set => Application.systemLanguage = value; }
-        public static NetworkReachability InternetReachability { get => Application.internetReachability; set => Application.internetReachability = value; }
-        public static string ResourcesPath { get => Resources.Root; set => Resources.Root = value; }
 
         public static string PersistentDataPath
         {
@@ -75,10 +73,9 @@ namespace UnityEngine.Hosting
 
         public static void PauseApplication(bool pause) => Engine.Broadcast("OnApplicationPause", pause);
 
-        public static IEnumerable<GameObject> LiveObjects => Engine.Objects.Where(go => !go._destroyed).ToList();
-
+        // The live components of a type (on active objects unless asked), in creation order.
         public static IEnumerable<T> FindAll<T>(bool includeInactive = false) where T : Component =>
-            LiveObjects.Where(go => includeInactive || go.activeInHierarchy).SelectMany(go => go._components.OfType<T>()).ToList();
+            Engine.Objects.Where(go => !go._destroyed && (includeInactive || go.activeInHierarchy)).SelectMany(go => go._components.OfType<T>()).ToList();
 
         public static string PathOf(GameObject go)
         {

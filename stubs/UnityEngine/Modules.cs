@@ -119,7 +119,6 @@ namespace UnityEngine.Networking
 
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) { _request = request; }
 
-        public UnityWebRequest webRequest => _request;
         public override bool isDone => _request.isDone;
         internal override void Wait(int milliseconds) => _request.WaitFor(milliseconds);
     }
@@ -135,20 +134,16 @@ namespace UnityEngine.SocialPlatforms
     public interface IUserProfile
     {
         string id { get; }
-        string userName { get; }
     }
 
-    public interface ILocalUser : IUserProfile
-    {
-        bool authenticated { get; }
-    }
+    public interface ILocalUser : IUserProfile { }
 }
 
 namespace UnityEngine.Purchasing
 {
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown,
+        UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown,
     }
 }
 

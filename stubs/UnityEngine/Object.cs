@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public string name { get; set; } = "";
 
-        public int GetInstanceID() => _instanceId;
-
         // Unity's fake null: a destroyed object compares equal to null.
         public static bool operator ==(Object a, Object b)
         {
@@ -27,7 +25,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
 
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => _instanceId;
@@ -83,10 +80,7 @@ namespace UnityEngine
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value) => Engine.SetActive(this, value);
-        public bool CompareTag(string value) => tag == value;
-
         public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T));
-        public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType);
 
         public T GetComponent<T>()
         {
@@ -142,10 +136,8 @@ namespace UnityEngine
         public new string name { get => _gameObject.name; set => _gameObject.name = value; }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public bool CompareTag(string value) => _gameObject.tag == value;
     }
 
     public class Behaviour : Component
@@ -162,8 +154,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour behaviour) Engine.UpdateState(behaviour);
             }
         }
-
-        public bool isActiveAndEnabled => _enabled && _gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -172,7 +162,6 @@ namespace UnityEngine
         internal long _order;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class YieldInstruction { }

@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public Vector2 velocity { get; set; }
         public float gravityScale { get; set; } = 1f;
-        public Vector2 position => transform.position;
     }
 
     public class Collider2D : Behaviour
@@ -47,7 +46,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = Vector2.one;
+        public Vector2 size { get; set; } = new Vector2(1, 1);
 
         internal override Vector2 HalfSize
         {
@@ -63,17 +62,11 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
-        public Transform transform => gameObject.transform;
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
     }
 
     public static class Physics2D
@@ -83,7 +76,7 @@ namespace UnityEngine
         private const float Penetration = 0.1f;
         private static HashSet<(Collider2D, Collider2D)> s_triggerPairs = new HashSet<(Collider2D, Collider2D)>();
 
-        public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
+        private static readonly Vector2 s_gravity = new Vector2(0, -9.81f);
 
         internal static void Reset() => s_triggerPairs.Clear();
 
@@ -121,7 +114,7 @@ namespace UnityEngine
             var own = solids.Where(c => c.attachedRigidbody == body).ToList();
             var bottomsBefore = own.Select(c => c.Min.y).ToList();
             var velocity = body.velocity;
-            velocity += gravity * body.gravityScale * deltaTime;
+            velocity += s_gravity * body.gravityScale * deltaTime;
             body.velocity = velocity;
             body.transform.position += new Vector3(velocity.x * deltaTime, velocity.y * deltaTime, 0);
 
@@ -157,8 +150,8 @@ namespace UnityEngine
                 body._supportCenter = landedOn.Center;
                 contacts.Add(landedOn);
                 string message = body._contacts.Contains(landedOn) ? "OnCollisionStay2D" : "OnCollisionEnter2D";
-                SendTo(body.gameObject, message, new Collision2D { gameObject = landedOn.gameObject, collider = landedOn, otherCollider = landedWith });
-                SendTo(landedOn.gameObject, message, new Collision2D { gameObject = body.gameObject, collider = landedWith, otherCollider = landedOn });
+                SendTo(body.gameObject, message, new Collision2D { gameObject = landedOn.gameObject, collider = landedOn });
+                SendTo(landedOn.gameObject, message, new Collision2D { gameObject = body.gameObject, collider = landedWith });
             }
             else
             {
@@ -219,7 +212,7 @@ namespace UnityEngine
                 if (RayHitsBox(origin, direction, distance, collider.Min, collider.Max, out float along) && along < nearest)
                 {
                     nearest = along;
-                    hit = new RaycastHit2D { collider = collider, distance = along, point = origin + direction * along };
+                    hit = new RaycastHit2D { collider = collider };
                 }
             }
             return hit;

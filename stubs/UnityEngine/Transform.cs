@@ -38,8 +38,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-
         public Vector3 position
         {
             get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
