@@ -29,7 +29,6 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> s_messages = new Dictionary<(Type, string, int), MethodInfo>();
         private static int s_suspended;
-        private static long s_order;
         private static float s_fixedAccumulator;
         private const int RequestWaitMilliseconds = 15000;
 
@@ -37,7 +36,6 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
-            go._order = ++s_order;
             if (AssetDepth > 0) { go._isAsset = true; return; }
             Objects.Add(go);
         }
@@ -60,11 +58,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component._gameObject = go;
             go._components.Add(component);
-            if (component is MonoBehaviour behaviour)
-            {
-                behaviour._order = ++s_order;
-                if (!go._isAsset) Behaviours.Add(behaviour);
-            }
+            if (component is MonoBehaviour behaviour && !go._isAsset) Behaviours.Add(behaviour);
             return component;
         }
 
@@ -120,13 +114,6 @@ namespace UnityEngine
             var root = go.transform;
             while (root.parent != null) root = root.parent;
             root.gameObject._persistent = true;
-        }
-
-        internal static bool IsPersistent(GameObject go)
-        {
-            var root = go.transform;
-            while (root.parent != null) root = root.parent;
-            return root.gameObject._persistent;
         }
 
         internal static List<Object> FindLive(Type type)

@@ -45,11 +45,7 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type) => Engine.FindLive(type).ToArray();
 
         // Copy of a non-GameObject asset for Instantiate (Material and the like).
-        internal virtual Object CloneAsset()
-        {
-            var copy = (Object)MemberwiseClone();
-            return copy;
-        }
+        internal virtual Object CloneAsset() => (Object)MemberwiseClone();
     }
 
     public sealed class GameObject : Object
@@ -58,8 +54,6 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         internal bool _isAsset;
         internal bool _persistent;
-        internal long _order;
-
         public Transform transform { get; internal set; }
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
@@ -159,7 +153,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool _awoken, _started, _enabledState;
-        internal long _order;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
     }
