@@ -75,7 +75,6 @@ public class SoundManager : MonoBehaviour
 
     public void MuteBGM(bool flag = true)
     {
-        m_muteEffect = flag;
         m_currentBGM.mute = flag;
         m_reservedBGM.mute = flag;
     }
@@ -312,7 +311,7 @@ public class SoundManager : MonoBehaviour
                 m_reservedBGM = reserveBgmObj.AddComponent<AudioSource>();
                 reserveBgmObj.transform.parent = gameObject.transform;
                 m_reservedBGM.clip = null;
-                m_reservedBGM.mute = m_muteEffect;                
+                m_reservedBGM.mute = m_currentBGM.mute;                
                 m_bPlayStartedReserve = false;
                 m_playMode = EPlayMode.Normal;
             }

@@ -48,9 +48,9 @@ public class PauseSettingsCloudAndSocialTests
     public void SettingsMuteSwitchLanguageToggleAlarmShowStaffCloseAndLogOut()
     {
         using var play = new Play(RuntimePlatform.Android, user: "eve").Load("Intro");
-        play.Run("wait 4", "click InGameUI.OnSetting", "click InGameUI.OnMuteBGMSetting", "click InGameUI.OnMuteSoundSetting", "click InGameUI.OnAlarmButton");
+        play.Run("wait 4", "click InGameUI.OnSetting", "click InGameUI.OnMuteSoundSetting", "click InGameUI.OnAlarmButton");
         var screen = play.Screen();
-        Assert.Contains("Functions/BgmOff/Caption: (bgm off)", screen);
+        Assert.DoesNotContain("Functions/BgmOff", screen);
         Assert.Contains("Functions/SfxOff/Caption: (sfx off)", screen);
         Assert.Contains("Functions/AlarmOff/Caption: (alarm off)", screen);
         Assert.Equal(ConsentStatus.Revoked, EasyMobile.Notifications.DataPrivacyConsent);
@@ -69,9 +69,14 @@ public class PauseSettingsCloudAndSocialTests
         play.Run("click InGameUI.OnCloseSetting");
         Assert.DoesNotContain("SettingPopup", play.Screen());
 
-        play.Run("click InGameUI.OnRestartGame", "wait 1");         // the next scene stays muted
-        Assert.True(Sound("CurrentBGM").mute);
+        play.Run("touch", "release", "wait 5", "click InGameUI.OnRestartGame", "wait 1", "touch", "release", "wait 5");
+        Assert.False(Sound("CurrentBGM").mute);                     // the next game's music crossfades in unmuted
         Assert.Equal(0f, Sound("EffectSoundWithoutPosition").volume);
+        play.Run("click InGameUI.OnSetting", "click InGameUI.OnMuteBGMSetting", "click InGameUI.OnMuteBGMSetting");
+        Assert.False(Sound("CurrentBGM").mute);
+        Assert.Equal(0f, Sound("EffectSoundWithoutPosition").volume);
+        Assert.Contains("Functions/SfxOff/Caption: (sfx off)", play.Screen());
+        play.Run("click InGameUI.OnCloseSetting");
 
         play.Run("click InGameUI.OnSetting", "click InGameUI.OnLogoutButton", "click SceneDirector.OnYesByMessagePopup");
         Assert.Equal("Intro", Play.Scene);
