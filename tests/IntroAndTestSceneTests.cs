@@ -47,7 +47,7 @@ public class IntroAndTestSceneTests
         using var play = new Play(RuntimePlatform.Android).Load("Intro");
         play.Run("wait 2");
         var screen = play.Screen();
-        Assert.Contains("MessagePopup/Message: Google Play Games / Login failed.", screen);
+        Assert.Contains("MessagePopup/Message: Google Play Games / Sign-in failed. The game will close.", screen);
         Assert.Contains("Waiting: Signing in...", screen);
         Assert.False(PlayerPrefs.HasKey("PLATFORM_ID"));
         play.Run("click SceneDirector.OnConfirmByMessagePopup");
