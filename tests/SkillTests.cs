@@ -178,6 +178,7 @@ public class SkillTests
         Assert.Equal(survives, !Play.Player.IsDead());
         Assert.Equal(survives ? GameSceneDirector.eGameState.PlayingGame : GameSceneDirector.eGameState.GameOver, GameSceneDirector.GameState);
         if (type == eCharacterType.Hitter && survives) Assert.Contains(Host.FindAll<SideAttacker>(true), attacker => attacker.transform.position.y > 0f);
+        if (survives) Assert.Equal(-1.16f, Play.Player.transform.position.x, 0.1f);   // stands where the hop landed, no slide
     }
 
     [Theory]

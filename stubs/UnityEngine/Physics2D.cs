@@ -145,7 +145,7 @@ namespace UnityEngine
             if (landedOn != null)
             {
                 body.transform.position += new Vector3(0, lift, 0);
-                body.velocity = new Vector2(body.velocity.x, 0f);
+                body.velocity = Vector2.zero;   // friction stops the slide on landing
                 body._support = landedOn;
                 body._supportCenter = landedOn.Center;
                 contacts.Add(landedOn);
