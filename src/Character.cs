@@ -116,7 +116,9 @@ public class Character : MonoBehaviour {
 
         if (0 < LookObjectRoot.transform.childCount)
         {
-            Destroy(LookObjectRoot.transform.GetChild(0).gameObject);
+            Transform oldLookTransform = LookObjectRoot.transform.GetChild(0);
+            oldLookTransform.parent = null;
+            Destroy(oldLookTransform.gameObject);
         }
 
         LookObjectRoot.transform.rotation = Quaternion.identity;

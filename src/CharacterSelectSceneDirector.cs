@@ -77,6 +77,10 @@ public class CharacterSelectSceneDirector : SceneDirector
             MessagePopup.SimpleMessage(SceneDirector.String.Get("UI", "BM_FAIL"), null);
             UI.OnSelect(_typeOnPurchase);
         }
+        else
+        {
+            UI.StartButtonObject.SetActive(true);
+        }
     }
 
     private void UnlockCharacter()

@@ -388,7 +388,7 @@ public class GameSceneDirector : SceneDirector
         _resurrectionCount++;
         float dyingLandingHeight = (float)parameters[0];
         int floorOnDeath = GetFloorByPlayerPositionY(dyingLandingHeight);
-        int floorOnResurrect = floorOnDeath - 1; //AD0426-140
+        int floorOnResurrect = Mathf.Max(1, floorOnDeath - 1); //AD0426-140
 
         float positionYOnResurrect = GetPlayerPositionYByFloor(floorOnResurrect);
 
@@ -588,7 +588,7 @@ public class GameSceneDirector : SceneDirector
 
     private float GetPlayerPositionYByFloor(int floor)
     {
-        return PlayerStartPositionY + (floor * FloorInterval);
+        return PlayerStartPositionY + ((floor - 1) * FloorInterval);
     }
 
     private void ShowLeaderBoard()

@@ -135,18 +135,17 @@ public class HUD {
     }
 
     public void OnCoinPocket(int coinCountToAdd) {
-        int coinCountOnStart = _coinCount;
         float playTime = 0.25f + 0.08f * coinCountToAdd;
 
         int loopCount = 0;
         DelegationWorker.CreateJobOnPeriod(0.08f, playTime, () => {
             if(++loopCount <= coinCountToAdd) {
-                SetCoin(coinCountOnStart + loopCount);
+                SetCoin(_coinCount + 1);
             }
         });
 
         DelegationWorker.CreateReservedJob(playTime + 0.1f, () => {
-            SetCoin(coinCountOnStart + coinCountToAdd);
+            SetCoin(_coinCount + coinCountToAdd - Mathf.Min(loopCount, coinCountToAdd));
         });
     }
 

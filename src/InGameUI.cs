@@ -833,7 +833,7 @@ public class UILabelLocalizer : MonoBehaviour {
 
     // 라벨 적용
     foreach (LocalizeInfo info in this.LocalizeInfoList) {
-      if (info.StringKey.Length > 0) {
+      if (info.StringKey.Length > 0 && info.TargetLabel != null) {
         info.TargetLabel.text = this._stringTable.Get(info.StringKey);
       } else if (info.TargetLabel != null) {
         Debug.LogError("[UILabelLocalizer]key not setted - " + info.TargetLabel.name);

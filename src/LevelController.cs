@@ -364,9 +364,10 @@ public class LevelController
 	private void CreateTutorialFloors()
 	{
 		_newLevelObjectPosition = Vector3.zero;
+		_heightOfNextFloor += _intervalHeightBetweenFloors;		// 1F는 이미 있다.
 
 		// 튜토리얼 층은 벽을파는 튜토리얼을 진행할 수 있도록 3층을 생성한다.
-		for (int n = 0; n < 3; ++n)
+		for (int n = 1; n < 3; ++n)
 		{
 			_numberOnThisFloor++;
 
@@ -438,6 +439,6 @@ public class LevelController
 
 		Color color = record.GetFieldData<Color>("BG Color");
 		color.a = 0f;
-		targetCamera.backgroundColor = record.GetFieldData<Color>("BG Color");
+		targetCamera.backgroundColor = color;
 	}
 }

@@ -825,7 +825,7 @@ public class Player : Character
 
     private void OnItemLootSound(int notiID, object[] parameters)
     {
-        var lootItemType = eItemType.Coin;
+        var lootItemType = (eItemType)parameters[0];
         switch (lootItemType)
         {
             case eItemType.Coin:

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerJumpToDownState : PlayerLandingStateBase
 {
-    private Collider2D _disabledCollider = null;
+    private System.Collections.Generic.List<Collider2D> _disabledColliders = new System.Collections.Generic.List<Collider2D>();
 
     public PlayerJumpToDownState() : base((int)eStateId.JumpToDown) { }
     
@@ -36,8 +36,9 @@ public class PlayerJumpToDownState : PlayerLandingStateBase
     {
         base.Exit(owner);
 
-        if(_disabledCollider != null)
-            _disabledCollider.enabled = true;
+        foreach(var disabledCollider in _disabledColliders)
+            disabledCollider.enabled = true;
+        _disabledColliders.Clear();
 
         // 착륙 먼지 표시.
         var dustShowPos = owner.transform.position;
@@ -55,7 +56,7 @@ public class PlayerJumpToDownState : PlayerLandingStateBase
         if(hit.collider != null)
         {
             hit.collider.enabled = false;
-            _disabledCollider = hit.collider;
+            _disabledColliders.Add(hit.collider);
         }
     }
 }

@@ -5,6 +5,7 @@ public class ReadyToSideMoveTutorial : FSMState<GameSceneDirector>
     public ReadyToSideMoveTutorial() : base((int)eTutorialState.ReadyToSideMove) { }
     
     private NotiCenter.Canceller _escaperFromTutorialInput;
+    private bool _lockProgressNextStep = false;
 
     public override void Enter(GameSceneDirector owner)
     {
@@ -28,7 +29,11 @@ public class ReadyToSideMoveTutorial : FSMState<GameSceneDirector>
                 DelegationWorker.CreateReservedJob(0.2f, () =>
                 {
                     SceneDirector.Notification.Send(eNoti.PlayerReleaseInput);
-                    owner.ProgressNextTutorialStep();
+                    if(_lockProgressNextStep == false)
+                    {
+                        owner.ProgressNextTutorialStep();
+                        _lockProgressNextStep = true;
+                    }
                 });
             }
         });

@@ -107,6 +107,7 @@ public class SideAttacker : MonoBehaviour
                     if (player.StateCode != (int)Player.eState.Boosting)
                     {
                         _velocity = 0;
+                        _sendedDamageToPlayer = true;
                         Rigidbody2D rigidbody = gameObject.GetComponent<Rigidbody2D>();
                         if (rigidbody != null)
                         {

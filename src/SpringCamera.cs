@@ -112,7 +112,7 @@ public class SpringCamera : MonoBehaviour
     {
         if(_needsToCameraDown)
         {
-            this._cameraYOnCrouch += HeightOnCrouch * Time.fixedDeltaTime;
+            this._cameraYOnCrouch += HeightOnCrouch * Time.deltaTime;
             if(_cameraYOnCrouch > MaxHeightOnCameraDown)
             {
                 this._cameraYOnCrouch = MaxHeightOnCameraDown;
@@ -120,7 +120,7 @@ public class SpringCamera : MonoBehaviour
         } 
         else
         {
-            this._cameraYOnCrouch -= HeightOnCrouch * Time.fixedDeltaTime;
+            this._cameraYOnCrouch -= HeightOnCrouch * Time.deltaTime;
             if(_cameraYOnCrouch < 0)
             {
                 this._cameraYOnCrouch = 0;
@@ -135,7 +135,7 @@ public class SpringCamera : MonoBehaviour
         if(_cameraY >= this.CameraLimitY)
         {
             _cameraY = this.CameraLimitY;
-            _cameraYOffsetY = _cameraYOffsetYLimit;
+            _cameraYOffsetY = _cameraYOffsetYLimit - _cameraYOnCrouch;
         }         
         Vector3 diff = _target.position - _camera.ViewportToWorldPoint(new Vector3(0, _cameraY, 2.0f));
         Vector3 dest = this.transform.position + diff;

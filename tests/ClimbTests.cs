@@ -48,6 +48,16 @@ public class ClimbTests
     }
 
     [Fact]
+    public void DropFromAcrossTwoFloorsLeavesBothSolid()
+    {
+        using var play = PlayingOnBareFloor();
+        var floors = new[] { Spawn("Prefabs/LevelObjects/SmallFloor", -1.2f, -2f), Spawn("Prefabs/LevelObjects/SmallFloor", 1.2f, -2f) };
+        play.Run("touch", "release", "wait 1.2", "swipe down", "wait 1.5");
+        Assert.Contains("floor 1, state Idle", play.Screen());
+        Assert.All(floors, floor => Assert.True(floor.GetComponent<BoxCollider2D>().enabled));
+    }
+
+    [Fact]
     public void TouchedCoinGoesToTheHudPopupAndSaveData()
     {
         using var play = Playing();
@@ -55,8 +65,13 @@ public class ClimbTests
         play.Run("wait 0.5");
         Assert.Contains("HUD/Coin: 101", play.Screen());
         Assert.Contains("GetCoinInGamePopup(Clone)/Count: +1", play.Screen());
+        Spawn("Prefabs/Item/CoinPocketObject", 0, -3.6f);
+        play.Run("wait 0.1");
+        Spawn("Prefabs/Item/Coin", 0, -3.6f);                          // while the pocket still counts up
+        play.Run("wait 2");
+        Assert.Contains("HUD/Coin: " + Director.User.Coin, play.Screen());
         play.Run("wait 20");                                             // the river ends the run
-        Assert.Equal(101, PlayerPrefs.GetInt("COIN"));
+        Assert.Equal(Director.User.Coin, PlayerPrefs.GetInt("COIN"));
     }
 
     [Fact]

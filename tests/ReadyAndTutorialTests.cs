@@ -31,7 +31,7 @@ public class ReadyAndTutorialTests
         play.Run("touch", "release", "wait 2");                    // Jump
         Assert.Contains("hold", play.Screen());
         play.Run("touch", "wait 1.5", "release", "wait 3");        // Down: the side attacker fires over the player
-        play.Run("touch", "release", "wait 2");                    // ReadyToSideMove: jump to 3F
+        play.Run("touch", "release", "touch", "release", "wait 2"); // ReadyToSideMove: jump to 3F (a double tap moves on once)
         Assert.Contains("Swipe left or right", play.Screen());
         play.Run("swipe left", "wait 1", "swipe right", "wait 1", "swipe right", "wait 1"); // SideMove: the two coins
         Assert.Contains("Swipe down", play.Screen());
@@ -43,5 +43,7 @@ public class ReadyAndTutorialTests
         Assert.Contains("Notifying: Climb to 100F!", play.Screen());
         Assert.Equal(1, PlayerPrefs.GetInt("TUTORIAL"));
         Assert.Equal(102, (SceneDirector.Instance as GameSceneDirector).User.Coin);
+        foreach (var coin in UnityEngine.Hosting.Host.FindAll<Coin>())    // on the floors the level numbers 3F, 6F, 9F
+            Assert.Equal(0, (Mathf.RoundToInt((coin.transform.position.y - 0.75f + 4f) / 2f) + 1) % 3);
     }
 }

@@ -29,7 +29,7 @@ public class SaveDataAndLevelDataTests
         User.PlayedTutorial = true;                      // a user who has played the tutorial
         User.Save();
         Restart(play);
-        play.Run("wait 1", "touch", "release", "wait 1", "touch", "release", "wait 1", "touch", "release", "wait 20");
+        play.Run("wait 1", "touch", "release", "wait 1", "swipe right", "wait 1", "touch", "release", "wait 20");   // round the stone over the start
         Assert.Equal(GameSceneDirector.eGameState.GameOver, GameSceneDirector.GameState);
         int best = User.BestRecord, coin = User.Coin;
 

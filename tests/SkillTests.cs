@@ -59,11 +59,11 @@ public class SkillTests
     }
 
     // The player hops left into a side attacker or into the reach of a poison gas on 1F.
-    private static List<int> MeetHazard(Play play, string hazard)
+    private static List<int> MeetHazard(Play play, string hazard, int floor = 1)
     {
         if (hazard == "attacker")
         {
-            Spot(-4f);
+            Spot(-4f + 2f * (floor - 1));
             play.Run("wait 3");
         }
         else
@@ -130,7 +130,7 @@ public class SkillTests
                 stone.transform.position = new Vector3(0, -1.2f, 0);
                 Climb(play, 1);
                 Assert.True(stone.transform.position.y > 10f);
-                Assert.Contains("floor 2, state Idle", play.Screen());
+                Assert.Contains("floor 2, state Idle", play.Screen());   // dead on 3F
                 break;
         }
         Assert.DoesNotContain(Host.Logs, line => line.StartsWith("[Exception]"));
@@ -199,5 +199,15 @@ public class SkillTests
             Assert.Equal(n < resurrections ? GameSceneDirector.eGameState.PlayingGame : GameSceneDirector.eGameState.GameOver, GameSceneDirector.GameState);
             if (n < resurrections) Assert.Contains("floor 1, state Idle", play.Screen());
         }
+    }
+
+    [Fact]
+    public void ResurrectionStandsThePlayerOnTheFloorBelowItsDeath()
+    {
+        using var play = Playing(eCharacterType.Zombie);
+        Climb(play, 2);
+        MeetHazard(play, "attacker", 3);
+        play.Run("wait 3");
+        Assert.Contains("floor 2, state Idle", play.Screen());   // dead on 3F
     }
 }
