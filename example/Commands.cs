@@ -63,7 +63,7 @@ public class Commands
     {
         var parts = target.Split('.');
         var component = Host.FindAll<MonoBehaviour>().Where(c => IsA(c.GetType(), parts[0])).Skip(index - 1).FirstOrDefault();
-        var method = component?.GetType().GetMethod(parts[1], BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+        var method = parts.Length < 2 ? null : component?.GetType().GetMethod(parts[1], BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
         if (method == null)
         {
             _output.WriteLine("nothing to click: " + target);

@@ -15,6 +15,7 @@ public class AsyncCloudSaver : MonoBehaviour {
     // Instantiate and initialize
     GameObject prefab = new GameObject("AsyncCloudSaver");
     AsyncCloudSaver script = prefab.AddComponent<AsyncCloudSaver>();
+    s_instance = script;
     script.Save(saveFileName, bytesToSave);
   }
 
@@ -26,13 +27,15 @@ public class AsyncCloudSaver : MonoBehaviour {
   // Save to cloud
   public void Save(string saveFileName, byte[] bytesToSave) {
     DoActionOnCloudOpened(saveFileName, (SavedGame savedGame, string errorOnOpen) => {
-      if (!savedGame.IsOpen) {
-        Debug.LogError("[AsyncCloudSave::Save]Opening file failed in cloud");
+      if (!string.IsNullOrEmpty(errorOnOpen)) {
+        Debug.LogError("[AsyncCloudSave::Save]" + errorOnOpen);
+        Destroy(this.gameObject);
         return;
       }
 
-      if (!string.IsNullOrEmpty(errorOnOpen)) {
-        Debug.LogError("[AsyncCloudSave::Save]" + errorOnOpen);
+      if (!savedGame.IsOpen) {
+        Debug.LogError("[AsyncCloudSave::Save]Opening file failed in cloud");
+        Destroy(this.gameObject);
         return;
       }
 
@@ -47,6 +50,7 @@ public class AsyncCloudSaver : MonoBehaviour {
           return;
         } else {
           Debug.LogError("[AsyncCloudSave::Save]" + errorOnWrite);
+          Destroy(this.gameObject);
           return;
         }
       });

@@ -69,7 +69,7 @@ public class SoundManager : MonoBehaviour
         }
         else
         {
-            PlayBGM(bgmPath, bLoop, targetVolume);
+            PlayBGM(bgmPath, bLoop, 0f);
         }
     }
 
@@ -212,6 +212,7 @@ public class SoundManager : MonoBehaviour
 
         GameObject obj = new GameObject("LoopSound_" + soundName);
         obj.transform.position = position;
+        obj.transform.parent = gameObject.transform;
 
         AudioSource newSoundSrc = obj.AddComponent<AudioSource>();        
         newSoundSrc.clip = audio;
@@ -294,7 +295,7 @@ public class SoundManager : MonoBehaviour
             else
             {
                 m_playMode = EPlayMode.Normal;
-                m_currentBgmVolume = 1.0f;
+                m_currentBgmVolume = m_targetBgmVolume;
             }
         }
         else

@@ -195,7 +195,7 @@ public class StringTable
             if (0 == trimmedText.Length) continue;
             if ('#' == trimmedText[0]) continue; // skip comment lines
 
-            string[] keyAndString = trimmedText.Split('=');
+            string[] keyAndString = trimmedText.Split(new char[] { '=' }, 2);
 
             if (2 != keyAndString.Length)
             {
@@ -217,7 +217,10 @@ public class StringTable
         }
 
         _stringTables.Add(tableName, table);
-        _usingTableName = tableName;
+        if (0 == _usingTableName.Length)
+        {
+            _usingTableName = tableName;
+        }
 
         return true;
     }

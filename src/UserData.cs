@@ -768,15 +768,15 @@ public class UserData
         }
         DoActionOnCloudOpened((savedGame, errorOnOpen) =>
         {
-            if(!savedGame.IsOpen)
-            {
-                Debug.LogError("[UserData::SaveToCloud]Opening file failed in cloud");
-                onResult(false);
-                return;
-            }
             if(!string.IsNullOrEmpty(errorOnOpen))
             {
                 Debug.LogError("[UserData::SaveToCloud]" + errorOnOpen);
+                onResult(false);
+                return;
+            }
+            if(!savedGame.IsOpen)
+            {
+                Debug.LogError("[UserData::SaveToCloud]Opening file failed in cloud");
                 onResult(false);
                 return;
             }
@@ -809,15 +809,15 @@ public class UserData
         }
         DoActionOnCloudOpened((savedGame, errorOnOpen) =>
         {
-            if(!savedGame.IsOpen)
-            {
-                Debug.LogError("[UserData::LoadFromCloud]Opening file failed in cloud");
-                onResult(false);
-                return;
-            }
             if(!string.IsNullOrEmpty(errorOnOpen))
             {
                 Debug.LogError("[UserData::LoadFromCloud]" + errorOnOpen);
+                onResult(false);
+                return;
+            }
+            if(!savedGame.IsOpen)
+            {
+                Debug.LogError("[UserData::LoadFromCloud]Opening file failed in cloud");
                 onResult(false);
                 return;
             }

@@ -39,9 +39,10 @@ public class UserDataTable
             string desKey = EncryptHelper.GenerateDesKeyByString(_userID);
             string encrypTableString = EncryptHelper.DesEncrypt(tableString, desKey);
 
-            StreamWriter writer = new StreamWriter(SaveFilePath, false, Encoding.Unicode);
-            writer.Write(encrypTableString);
-            writer.Close();
+            using (StreamWriter writer = new StreamWriter(SaveFilePath, false, Encoding.Unicode))
+            {
+                writer.Write(encrypTableString);
+            }
         }
     }
 
@@ -126,7 +127,7 @@ public class UserDataTable
         if (_encryptionFree)
             return PlayerPrefs.GetInt(key);
         else
-            return int.Parse(_table[key] as string);
+            return _table.ContainsKey(key) ? int.Parse(_table[key] as string) : 0;
     }
 
     public void SetString(string key, string value)
@@ -142,7 +143,7 @@ public class UserDataTable
         if (_encryptionFree)
             return PlayerPrefs.GetString(key);
         else
-            return _table[key] as string;
+            return _table.ContainsKey(key) ? _table[key] as string : "";
     }
 
     public void DeleteKey(string key)

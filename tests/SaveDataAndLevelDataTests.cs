@@ -63,6 +63,7 @@ public class SaveDataAndLevelDataTests
         var other = new UserDataTable("bob", false);
         other.LoadFromString(text);
         Assert.False(other.HasKey("COIN"));
+        Assert.Equal((0, ""), (other.GetInt("COIN"), other.GetString("NAME")));   // unset keys read as in PlayerPrefs
         Assert.Contains(Host.Logs, l => l.StartsWith("[Error] [UserDataTable::LoadFromString]Execption"));
     }
 
