@@ -69,9 +69,11 @@ public class ClimbTests
         play.Run("wait 0.1");
         Spawn("Prefabs/Item/Coin", 0, -3.6f);                          // while the pocket still counts up
         play.Run("wait 2");
-        Assert.Contains("HUD/Coin: " + Director.User.Coin, play.Screen());
+        int coins = Director.User.Coin;                                  // 101, a pocket of 5 to 10 (BM), a coin
+        Assert.InRange(coins, 107, 112);
+        Assert.Contains("HUD/Coin: " + coins, play.Screen());
         play.Run("wait 20");                                             // the river ends the run
-        Assert.Equal(Director.User.Coin, PlayerPrefs.GetInt("COIN"));
+        Assert.Equal(coins, PlayerPrefs.GetInt("COIN"));
     }
 
     [Fact]

@@ -130,7 +130,7 @@ public class SkillTests
                 stone.transform.position = new Vector3(0, -1.2f, 0);
                 Climb(play, 1);
                 Assert.True(stone.transform.position.y > 10f);
-                Assert.Contains("floor 2, state Idle", play.Screen());   // dead on 3F
+                Assert.Contains("floor 2, state Idle", play.Screen());
                 break;
         }
         Assert.DoesNotContain(Host.Logs, line => line.StartsWith("[Exception]"));
