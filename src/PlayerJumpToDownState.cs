@@ -1,8 +1,9 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class PlayerJumpToDownState : PlayerLandingStateBase
 {
-    private System.Collections.Generic.List<Collider2D> _disabledColliders = new System.Collections.Generic.List<Collider2D>();
+    private List<Collider2D> _disabledColliders = new List<Collider2D>();
 
     public PlayerJumpToDownState() : base((int)eStateId.JumpToDown) { }
     
