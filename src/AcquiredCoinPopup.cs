@@ -46,7 +46,7 @@ public class AcquiredCoinPopup : MonoBehaviour
 
         DelegationWorker.CreateReservedJob(1.1f, () =>
         {
-            SceneDirector.Notification.Send((int)eNotiID.COIN_ACQUIRE, gameObject);                       
+            SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);                       
         });        
     }
 }

@@ -13,7 +13,7 @@ public class BestRecordLine : MonoBehaviour
         this.gameObject.SetActive(false);
         Text lineLabel = this.gameObject.GetComponent<Text>();
 
-        SceneDirector.Notification.AddObserver((int)eNotiID.GAME_OVER, (notiID, parameters) => 
+        SceneDirector.Notification.AddObserver(Notifications.GameOver, (notiID, parameters) => 
         {            
             int bestRecordFloor = (SceneDirector.Instance as GameSceneDirector).User.BestRecord;
             if(bestRecordFloor < 3)

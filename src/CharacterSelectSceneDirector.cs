@@ -26,7 +26,7 @@ public class CharacterSelectSceneDirector : SceneDirector
         InAppPurchasing.PurchaseCompleted += OnPurchaseCompleted;
         InAppPurchasing.PurchaseFailedWithReason += OnPurchaseFailed;
 
-        SceneDirector.Notification.AddObserver(NotificationCode.SelectCharacter.Selected, (int notiID, object[] parameters) =>
+        SceneDirector.Notification.AddObserver(Notifications.PurchaseCharacter, (int notiID, object[] parameters) =>
         {
             if (InAppPurchasing.IsInitialized())
             {

@@ -91,7 +91,7 @@ public class CharacterSelectUI : MonoBehaviour {
         }
         else {
             StartButtonObject.SetActive(false);
-            SceneDirector.Notification.Send(14000, _selectedType);
+            SceneDirector.Notification.Send(Notifications.PurchaseCharacter, _selectedType);
             SoundManager.Instance.PlayEffectSound("Sounds/UI/NormalButtonClick");
         }
     }

@@ -20,7 +20,7 @@ public class Coin : MonoBehaviour
         }
 
         _looted = true;
-        SceneDirector.Notification.Send(NotificationCode.ItemLooting.LootItem, eItemType.Coin, 1);
+        SceneDirector.Notification.Send(Notifications.ItemLooted, eItemType.Coin, 1);
 
         // Back to the pool.
         gameObject.SetActive(false);

@@ -44,7 +44,7 @@ public class CoinPocket : MonoBehaviour
     {
         _hopping = true;
         float landingY = transform.position.y;
-        SceneDirector.Notification.Send(NotificationCode.CoinPocket.StateJumpStarted, gameObject);
+        SceneDirector.Notification.Send(Notifications.CoinPocketJumped, gameObject);
 
         LeanTween.moveY(gameObject, landingY + HopHeight, HopSeconds).setEase(LeanTweenType.easeOutQuad).setOnComplete(() =>
         {
@@ -52,7 +52,7 @@ public class CoinPocket : MonoBehaviour
             {
                 _hopping = false;
                 _secondsToHop = UnityEngine.Random.Range(MinSecondsToHop, MaxSecondsToHop);
-                SceneDirector.Notification.Send(NotificationCode.CoinPocket.LandedOnFloor, gameObject);
+                SceneDirector.Notification.Send(Notifications.CoinPocketLanded, gameObject);
             });
         });
     }
@@ -65,7 +65,7 @@ public class CoinPocket : MonoBehaviour
         }
 
         _looted = true;
-        SceneDirector.Notification.Send(NotificationCode.ItemLooting.LootItem, eItemType.CoinPocket, GameData.BM.GetRandomCoinsInCoinPocket());
+        SceneDirector.Notification.Send(Notifications.ItemLooted, eItemType.CoinPocket, GameData.BM.GetRandomCoinsInCoinPocket());
 
         // Back to the pool.
         gameObject.SetActive(false);

@@ -33,7 +33,7 @@ public class CoinTrail : MonoBehaviour {
 		DelegationWorker.CreateReservedJob(GameData.Property.FlyingCoinSeconds + 0.01f, () => {
 			gameObject.SetActive(false);
 			SoundManager.Instance.PlayEffectSound("Sounds/SFX/coin_pocketed");
-			SceneDirector.Notification.Send(3001, gameObject);
+			SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);
 		});
     }
 }

@@ -13,28 +13,28 @@ public class DownJumpTutorial : FSMState<GameSceneDirector>
         var finger = GuideFinger.Show();
         finger.Guide(GuideFinger.eGuideType.SwipeToDown);
 
-        SceneDirector.Notification.Send(eNoti.TutorialMessage, true,
+        SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, true,
             SceneDirector.String.Get("UI", "TUTORIAL_DOWN_MOVE"));
 
-        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(Notifications.InputOnTutorial, delegate(int notiID, object[] parameters)
         {
             var inputType = (InputBroadcaster.eInputType)parameters[0];
             
             if(inputType == InputBroadcaster.eInputType.BeginTouch)
-                SceneDirector.Notification.Send(eNoti.PlayerHoldingTouch);
+                SceneDirector.Notification.Send(Notifications.ScreenTouchDown);
             
             else if(inputType == InputBroadcaster.eInputType.EndTouch)
                 this.LinkedPlayer.ChangeState(eStateId.Idle, 0);
 
             else if(inputType == InputBroadcaster.eInputType.LeftSwipe)
-                SceneDirector.Notification.Send(eNoti.PlayerLeftInput);
+                SceneDirector.Notification.Send(Notifications.LeftSwipe);
                 
             else if(inputType == InputBroadcaster.eInputType.RightSwipe)
-                SceneDirector.Notification.Send(eNoti.PlayerRightInput);
+                SceneDirector.Notification.Send(Notifications.RightSwipe);
             
             else if(inputType == InputBroadcaster.eInputType.DownSwipe)
             {
-                SceneDirector.Notification.Send(eNoti.PlayerDownInput);
+                SceneDirector.Notification.Send(Notifications.DownSwipe);
                 owner.ProgressNextTutorialStep();
             }
         });

@@ -24,20 +24,20 @@ public class DownTutorial : FSMState<GameSceneDirector>
         (finger.transform.parent.gameObject).SetPositionY(490);
 
         // Finger Message.
-        SceneDirector.Notification.Send(eNoti.TutorialMessage, true
+        SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, true
         , SceneDirector.String.Get("UI", "TUTORIAL_HOLD_TOUCH"));
 
         // Create SideAttackerSpot.
         _manualedSideAttackerSpot = owner.CreateSideAttackerSpotForTutorial();
 
-        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(Notifications.InputOnTutorial, delegate(int notiID, object[] parameters)
         {
             var inputType = (InputBroadcaster.eInputType)parameters[0];
 
             if(inputType == InputBroadcaster.eInputType.BeginTouch)
             {
                 if(_shootedSideAttacker == false)
-                    SceneDirector.Notification.Send(eNoti.PlayerHoldingTouch);
+                    SceneDirector.Notification.Send(Notifications.ScreenTouchDown);
 
                 _holdingTouch = true;
             }

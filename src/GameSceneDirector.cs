@@ -184,16 +184,16 @@ public class GameSceneDirector : SceneDirector
         User.GiveBonusToFirstPlayer();      // 처음 실행일 경우 보너스
 
         // 게임 시작 직전에 게임재료수치를 HUD에 전송한다
-        Notification.Send((int)eNotiMessages.PreparedAtGameStart, User.BestRecord, User.Coin, User.AveragedFloor);
+        Notification.Send(Notifications.StandByGame, User.BestRecord, User.Coin, User.AveragedFloor);
 
-        Notification.AddObserver((int)eNotiMessages.LandedOthersFloor, OnPlayerLanding);
-        Notification.AddObserver((int)eNotiMessages.HorizonMoved, OnNeedsToObjectPooling);     // 플레이어의 수평 영역 이탈시 object풀링 처리
-        Notification.AddObserver((int)eNotiMessages.ResurrectionStoneCollision, OnRequestedResurrection);       // 부활 요청을 옵저버로 대체
-        Notification.AddObserver((int)eNotiMessages.CowboyCollision, OnCowboyShot);
-        Notification.AddObserver((int)eNotiMessages.GameOver, (int a, object[] b) => { _gameState = eGameState.GameOver; });
+        Notification.AddObserver(Notifications.PlayerLandedOnFloor, OnPlayerLanding);
+        Notification.AddObserver(Notifications.NeedsToObjectPooling, OnNeedsToObjectPooling);     // 플레이어의 수평 영역 이탈시 object풀링 처리
+        Notification.AddObserver(Notifications.RequedtedResurrection, OnRequestedResurrection);       // 부활 요청을 옵저버로 대체
+        Notification.AddObserver(Notifications.CowboyShotBySkill, OnCowboyShot);
+        Notification.AddObserver(Notifications.GameOver, (int a, object[] b) => { _gameState = eGameState.GameOver; });
 
-        Notification.AddObserver((int)eNotiMessages.NotifyMessage, OnNotifyingMessage);                                // AD0313
-        Notification.AddObserver((int)eNotiMessages.StageClear, OnStageClear);         // AD0313-100
+        Notification.AddObserver(Notifications.NotifyingMessageOnHUD, OnNotifyingMessage);                                // AD0313
+        Notification.AddObserver(Notifications.StageClear, OnStageClear);         // AD0313-100
 
         _maxFloorOnThisGame.Value = 1;
 
@@ -261,7 +261,7 @@ public class GameSceneDirector : SceneDirector
                 ToggleHoldingTouchByInput(inputType);
 
                 // noti: 플레이어의 좌우 이동, 점프, 내리찍기가 성공하였다, 틀렸다를 나타내기 위한 동작입력상태
-                Notification.Send((int)eNotiMessages.OnPlayerActionInTutorial, inputType);
+                Notification.Send(Notifications.InputOnTutorial, inputType);
                 break;
             case eGameState.ReadyToGame:
                 // 이펙트 스킨 선택 화면
@@ -286,7 +286,7 @@ public class GameSceneDirector : SceneDirector
                         if (User.PlayedTutorial)
                         {
                             _gameState = eGameState.PlayingGame;
-                            Notification.Send((int)eNotiMessages.StartPreparedGame);
+                            Notification.Send(Notifications.GameStart);
 
                             GameUI.InGameHUD.ToggleNotifyingLabel(true);
 
@@ -313,7 +313,7 @@ public class GameSceneDirector : SceneDirector
                             // 각 튜토리얼이 종료될때마다 내리찍기 4회 이상 되면 강제 종료되는 이슈가 있어
                             // 지금처럼 옵저버 패턴으로 송수신하지 않고 FSM에서 처리되도록 수정함
                             // 자세한 것은 Notification.AddObserver((int)eNotiMessages.DownActionRepeatCountInTutorial, OnNeedsToToggleSkipTutorialView); 와 관련있으므로 이 이벤트 제거하지 말것
-                            Notification.Send((int)eNotiMessages.StartTutorial);
+                            Notification.Send(Notifications.TutorialStart);
                         }
                     });
                 }
@@ -358,14 +358,14 @@ public class GameSceneDirector : SceneDirector
         AdjustBgObjectPosition();
 
         // 최대층수는 변했으나 새로운 바닥 생성으로 이어지지 않는 상황이더라도 플레이어가 위치한 층 변동사항은 HUD에 전달해줌
-        Notification.Send((int)eNotiMessages.OnFloorForHUD, PlayerFloor);
+        Notification.Send(Notifications.ChangedFloor, PlayerFloor);
 
         // 스테이지종료 상태 아닌 상태에서 스테이지모드일때 현재층이 목표층 이상이면 스테이지종료 상태로 전환
         // AD0313-110 현재층이 현재 게임모드에서 목표로 하는 층수를 넘을 경우
         if ((eGameState.ArrivedStageEnd != _gameState) && (eGameMode.Origin == _gameMode) && (currentFloor >= GameData.Level.FloorsToClear))
         {
             _gameState = eGameState.ArrivedStageEnd;
-            Notification.Send((int)eNotiMessages.ArrivedStageEnd);             // 마지막 층에 도달했다는 상태 변경에 대한 노티
+            Notification.Send(Notifications.ArrivedStageEnd);             // 마지막 층에 도달했다는 상태 변경에 대한 노티
         }
         else
         {
@@ -381,7 +381,7 @@ public class GameSceneDirector : SceneDirector
         // AD0426-220
         if (_resurrectionCount >= _player.SkillValue1)
         {
-            Notification.Send((int)eNotiMessages.GameOver);
+            Notification.Send(Notifications.GameOver);
             return;
         }
 
@@ -490,7 +490,7 @@ public class GameSceneDirector : SceneDirector
         GameUI.BonusCoinPopup.Show(String.Get("UI", "COIN_MESSAGE_FOR_STAGE_CLEAR"), _recentStageClearReward, () =>
         {
             _gameState = eGameState.GameOver;
-            Notification.Send((int)eNotiMessages.GameOver);
+            Notification.Send(Notifications.GameOver);
         });
     }
 
@@ -718,7 +718,7 @@ public class GameSceneDirector : SceneDirector
                 User.Save();
 
                 _gameState = eGameState.PlayingGame;
-                Notification.Send((int)eNotiMessages.EndTutorial);
+                Notification.Send(Notifications.TutorialFinished);
 
                 GameUI.InGameHUD.ToggleNotifyingLabel(true);
                 GameUI.InGameHUD.NotifyingLabel.text = String.Get("UI", "START_100F_MODE");
@@ -755,7 +755,7 @@ public class GameSceneDirector : SceneDirector
         GameUI.GameOverUI.AdsButtonObject.SetActive(false);
 
         GameUI.BonusCoinPopup.Show(String.Get("UI", "ADS_REWARD_MESSAGE"), rewardCoin);
-        Notification.Send((int)eNotiMessages.Looting, eItemType.AdsCoin, rewardCoin);
+        Notification.Send(Notifications.ItemLooted, eItemType.AdsCoin, rewardCoin);
     }
     private void ReadyToHandleUserData()
     {
@@ -772,10 +772,10 @@ public class GameSceneDirector : SceneDirector
         if (User.MutedSfxSound)
             SoundManager.Instance.MuteEffectSound(true);
 
-        Notification.AddObserver((int)eNotiMessages.Looting, OnItemLooted);
-        Notification.AddObserver((int)eNotiMessages.AcquiredCoinBySkill, OnAcquiredCoinBySkill);
-        Notification.AddObserver((int)eNotiMessages.GameOver, OnGameOver);
-        Notification.AddObserver((int)eNotiMessages.RewardAdsRequested, OnRewardAdsRequested);
+        Notification.AddObserver(Notifications.ItemLooted, OnItemLooted);
+        Notification.AddObserver(Notifications.AcquiredCoinBySkill, OnAcquiredCoinBySkill);
+        Notification.AddObserver(Notifications.GameOver, OnGameOver);
+        Notification.AddObserver(Notifications.RewardAdsRequested, OnRewardAdsRequested);
     }
 
     /////////////////////////
@@ -887,14 +887,14 @@ public class GameSceneDirector : SceneDirector
                         ElapseTimeToNextReward(time);
                     }
 
-                    Notification.Send((int)eNotiMessages.Looting, eItemType.RewardCoin, rewardCoin);
+                    Notification.Send(Notifications.ItemLooted, eItemType.RewardCoin, rewardCoin);
                 }
                 else
                 {
                     GameUI.GameOverUI.DisableRewardCoinButton(timeString);
 
                     MessagePopup.YesOrNo(String.Get("UI", "MORE_TIME_TO_NEXT_GIFT"),
-                        () => { Notification.Send((int)eNotiMessages.RewardAdsRequested); });
+                        () => { Notification.Send(Notifications.RewardAdsRequested); });
                 }
             }
             , () =>

@@ -40,16 +40,16 @@ public class InGameUI : MonoBehaviour {
     #endregion
 
     // Add notification observers
-    SceneDirector.Notification.AddObserver((int)NotiType.SystemGameReady, new NotiCenter.NotiHandler(OnGameReady));
-    SceneDirector.Notification.AddObserver((int)NotiType.SystemGameStart, new NotiCenter.NotiHandler(OnGameStart));
-    SceneDirector.Notification.AddObserver((int)NotiType.SystemResetGameDataSuccess, new NotiCenter.NotiHandler(OnGameStart));
-    SceneDirector.Notification.AddObserver((int)NotiType.ChangedFloor, new NotiCenter.NotiHandler(OnChangedFloor));
-    SceneDirector.Notification.AddObserver((int)NotiType.ChangedBestRecord, new NotiCenter.NotiHandler(OnChangedBestRecord));
-    SceneDirector.Notification.AddObserver((int)NotiType.AppoarBonusCoinPopup, new NotiCenter.NotiHandler(OnItemLooted));
-    SceneDirector.Notification.AddObserver((int)NotiType.AcquireCoin, new NotiCenter.NotiHandler(OnAcquiredCoinBySkill));
-    SceneDirector.Notification.AddObserver((int)NotiType.BlinkScreen, new NotiCenter.NotiHandler(OnBlinkScreenBySkill));
-    SceneDirector.Notification.AddObserver((int)NotiType.BlinkScreenByClearMap, new NotiCenter.NotiHandler(OnBlinkScreenBySkill));
-    SceneDirector.Notification.AddObserver((int)NotiType.SystemGameOver, new NotiCenter.NotiHandler(OnGameOver));
+    SceneDirector.Notification.AddObserver(Notifications.StandByGame, new NotiCenter.NotiHandler(OnGameReady));
+    SceneDirector.Notification.AddObserver(Notifications.GameStart, new NotiCenter.NotiHandler(OnGameStart));
+    SceneDirector.Notification.AddObserver(Notifications.TutorialStart, new NotiCenter.NotiHandler(OnGameStart));
+    SceneDirector.Notification.AddObserver(Notifications.ChangedFloor, new NotiCenter.NotiHandler(OnChangedFloor));
+    SceneDirector.Notification.AddObserver(Notifications.ChangedBestRecord, new NotiCenter.NotiHandler(OnChangedBestRecord));
+    SceneDirector.Notification.AddObserver(Notifications.ItemLooted, new NotiCenter.NotiHandler(OnItemLooted));
+    SceneDirector.Notification.AddObserver(Notifications.AcquiredCoinBySkill, new NotiCenter.NotiHandler(OnAcquiredCoinBySkill));
+    SceneDirector.Notification.AddObserver(Notifications.StopLevelObjectsBySkill, new NotiCenter.NotiHandler(OnBlinkScreenBySkill));
+    SceneDirector.Notification.AddObserver(Notifications.StageClear, new NotiCenter.NotiHandler(OnBlinkScreenBySkill));
+    SceneDirector.Notification.AddObserver(Notifications.GameOver, new NotiCenter.NotiHandler(OnGameOver));
   }
 
   // 화면 깜빡임 효과 설정
@@ -457,7 +457,7 @@ public class InGameUI : MonoBehaviour {
     this.SettingPopup.SelectKorean();
 
     // Send notification
-    SceneDirector.Notification.Send((int)(NotiType.ChangeLanguage), StringTable.eLanguage.Korean);
+    SceneDirector.Notification.Send(Notifications.ChangeLanguage, StringTable.eLanguage.Korean);
   }
 
   public void OnEnglish() {
@@ -470,12 +470,12 @@ public class InGameUI : MonoBehaviour {
     this.SettingPopup.SelectEnglish();
 
     // Send notification
-    SceneDirector.Notification.Send((int)(NotiType.ChangeLanguage), StringTable.eLanguage.English);
+    SceneDirector.Notification.Send(Notifications.ChangeLanguage, StringTable.eLanguage.English);
   }
 
   public void OnAdvertisement() {
     SoundManager.Instance.PlayEffectSound("Sounds/UI/NormalButtonClick");
-    SceneDirector.Notification.Send((int) NotiType.ShowAdvertisement);
+    SceneDirector.Notification.Send(Notifications.RewardAdsRequested);
   }
 
   public void OnShare() {
@@ -499,7 +499,7 @@ public class InGameUI : MonoBehaviour {
       });      
     } else {
       MessagePopup.YesOrNo(SceneDirector.String.Get("UI", "MESSAGE_SHORT_MONEY_TO_GET_CHARACTER"), () => {
-        SceneDirector.Notification.Send((int)NotiType.ShowAdvertisement);
+        SceneDirector.Notification.Send(Notifications.RewardAdsRequested);
       });
     }
   }
@@ -617,12 +617,12 @@ public class MessagePopup {
 
   // 알림창을 띄운다 (1개 버튼)
   public static void SimpleMessage(string message, Action onConfirm = null) {
-    SceneDirector.Notification.Send((int)NotiType.MessageOnlyConfirm, message, onConfirm);
+    SceneDirector.Notification.Send(Notifications.SimpleMessagePopup, message, onConfirm);
   }
 
   // 알림창을 띄운다 (2개 버튼)
   public static void YesOrNo(string message, Action onYes = null, Action onNo = null) {
-    SceneDirector.Notification.Send((int)NotiType.MessageYesOrNo, message, onYes, onNo);
+    SceneDirector.Notification.Send(Notifications.YesOrNoMessagePopup, message, onYes, onNo);
   }
 
   private Action _onConfirm;
@@ -812,7 +812,7 @@ public class UILabelLocalizer : MonoBehaviour {
     this.LocalizeLabels();
 
     // Add notification observer
-    SceneDirector.Notification.AddObserver((int)NotiType.ChangeLanguage, (notiID, parameters) => {
+    SceneDirector.Notification.AddObserver(Notifications.ChangeLanguage, (notiID, parameters) => {
       // Cast language
       StringTable.eLanguage lang = (StringTable.eLanguage)parameters[0];
 

@@ -17,17 +17,17 @@ public class JumpTutorial : FSMState<GameSceneDirector>
         (finger.transform.parent.gameObject).SetPositionY(488);
 
         // Finger Message.
-        SceneDirector.Notification.Send(eNoti.TutorialMessage, true
+        SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, true
         ,SceneDirector.String.Get("UI", "TUTORIAL_TOUCH"));
 
-        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(Notifications.InputOnTutorial, delegate(int notiID, object[] parameters)
         {
-            SceneDirector.Notification.Send(eNoti.PlayerHoldingTouch);
+            SceneDirector.Notification.Send(Notifications.ScreenTouchDown);
             
             // Delay release input time.
             DelegationWorker.CreateReservedJob(0.2f, () =>
             {
-                SceneDirector.Notification.Send(eNoti.PlayerReleaseInput);
+                SceneDirector.Notification.Send(Notifications.ScreenTouchUp);
 
                 if(_lockProgressNextStep == false)
                 {

@@ -54,7 +54,7 @@ public class MovingFloor : MonoBehaviour
             return;
         }
 
-        _slowBySkillCanceller = SceneDirector.Notification.AddObserver(NotificationCode.Skill.SlowMovingFloors, OnSlowBySkill);
+        _slowBySkillCanceller = SceneDirector.Notification.AddObserver(Notifications.SlowMovingFloorsBySkill, OnSlowBySkill);
     }
 
     private void Start()

@@ -104,4 +104,15 @@ public static class Notifications
     public const int RewardAdsRequested = 13000;
     public const int PurchaseCharacter = 14000;
     public const int ChangeLanguage = 15000;
+
+    // Sender: PlayerKilledByPoison, no receiver
+    public const int FadeOut = 16001;
+    // No sender, Receiver: SpringCamera
+    public const int Restart = 16002;
+    public const int Resume = 16003;
+    public const int ResumeTimeOver = 16004;
+    public const int PauseEnd = 16005;
+    public const int CloseLevel = 16006;
+    // No sender, Receiver: PoisonRiver
+    public const int StoneBlock = 16007;
 }

@@ -161,7 +161,7 @@ public class Player : Character
         LockInput = true;
         DelegationWorker.CreateReservedJob(1.0f, () =>
         {
-            SceneDirector.Notification.Send(NotificationCode.GameController.RemoveFloorBehind);
+            SceneDirector.Notification.Send(Notifications.GetOnAirballoon);
         });
     }
 
@@ -185,19 +185,19 @@ public class Player : Character
 
         _fsm.Initialize(this, PlayerStateCode.Idle);
 
-        AddObserver(InputCode.TouchBegan, OnInput);
-        AddObserver(InputCode.SwipeLeft, OnInput);
-        AddObserver(InputCode.SwipeRight, OnInput);
-        AddObserver(InputCode.SwipeUp, OnInput);
-        AddObserver(InputCode.SwipeDown, OnInput);
-        AddObserver(NotificationCode.Player.KilledByEnemy, OnGameOver);
-        AddObserver(NotificationCode.Player.KilledByPoison, OnGameOver);
-        AddObserver(NotificationCode.GameController.StrikedStone, OnStrikedStone);
+        AddObserver(Notifications.ScreenTouchDown, OnInput);
+        AddObserver(Notifications.LeftSwipe, OnInput);
+        AddObserver(Notifications.RightSwipe, OnInput);
+        AddObserver(Notifications.ScreenTouchUp, OnInput);
+        AddObserver(Notifications.DownSwipe, OnInput);
+        AddObserver(Notifications.PlayerKilledBySideAttacker, OnGameOver);
+        AddObserver(Notifications.PlayerKilledByPoison, OnGameOver);
+        AddObserver(Notifications.StoneStrikedByJump, OnStrikedStone);
 
         ReadyToSkill();
         ReadyToPlaySound();
 
-        SceneDirector.Notification.Send(NotificationCode.LevelObject.NewFloorCreated, gameObject);
+        SceneDirector.Notification.Send(Notifications.ReadyToPlayer, gameObject);
     }
 
     private void OnCollisionEnter2D(Collision2D collision)
@@ -205,7 +205,7 @@ public class Player : Character
         if ("Floor" == LayerMask.LayerToName(collision.gameObject.layer))
         {
             var position_y = collision.gameObject.transform.position.y + IntervalFromFloor;
-            SceneDirector.Notification.Send(NotificationCode.Player.LandedOnFloor, position_y);
+            SceneDirector.Notification.Send(Notifications.PlayerLandedOnFloor, position_y);
 
             Vector3 currentPos = transform.position;
             if (PlayerStateCode.Falling == StateCode)
@@ -223,7 +223,7 @@ public class Player : Character
         {
             if (transform.position.y > collision.gameObject.transform.position.y)
             {
-                SceneDirector.Notification.Send(NotificationCode.Player.KilledByEnemy);
+                SceneDirector.Notification.Send(Notifications.PlayerKilledBySideAttacker);
             }
         }
     }
@@ -256,7 +256,7 @@ public class Player : Character
     {
         switch (notiID)
         {
-            case NotificationCode.Player.KilledByEnemy:
+            case Notifications.PlayerKilledBySideAttacker:
                 if (false == parameters.IsNullOrEmpty())
                 {
                     var enemy = parameters[0] as GameObject;
@@ -272,7 +272,7 @@ public class Player : Character
                 ChangeState(PlayerStateCode.KilledByEnemy);
                 break;
 
-            case NotificationCode.Player.KilledByPoison:
+            case Notifications.PlayerKilledByPoison:
                 ChangeState(PlayerStateCode.KilledByPosion);
                 break;
         }
@@ -335,35 +335,35 @@ public class Player : Character
 
         switch (notiID)
         {
-            case InputCode.TouchBegan:
+            case Notifications.ScreenTouchDown:
                 if (StateCode == PlayerStateCode.Idle)
                 {
                     _fsm.ChangeState(PlayerStateCode.ReadyToJump);
                 }
                 break;
 
-            case InputCode.SwipeUp:
+            case Notifications.ScreenTouchUp:
                 if (IsEnableJump())
                 {
                     Jump(1.0f);
                 }
                 break;
 
-            case InputCode.SwipeLeft:
+            case Notifications.LeftSwipe:
                 if (IsEnableJump())
                 {
                     _fsm.ChangeState(PlayerStateCode.Move, -MoveSpeed.x, MoveSpeed.y);
                 }
                 break;
 
-            case InputCode.SwipeRight:
+            case Notifications.RightSwipe:
                 if (IsEnableJump())
                 {
                     _fsm.ChangeState(PlayerStateCode.Move, MoveSpeed.x, MoveSpeed.y);
                 }
                 break;
 
-            case InputCode.SwipeDown:
+            case Notifications.DownSwipe:
                 if (true == IsOn1F)
                 {
                     _fsm.ChangeState(PlayerStateCode.Idle);
@@ -489,23 +489,23 @@ public class Player : Character
         switch (_skillCondition)
         {
             case eSkillCondition.OnFloor:
-                AddObserver(1090, OnFloor);
+                AddObserver(Notifications.ChangedFloor, OnFloor);
                 break;
 
             case eSkillCondition.OnCoin:
-                AddObserver(NotificationCode.ItemLooting.LootItem, OnItemLooted);
+                AddObserver(Notifications.ItemLooted, OnItemLooted);
                 break;
 
             case eSkillCondition.OnHittedStone:
             case eSkillCondition.OnCollisionToAllType:
-                AddObserver(NotificationCode.GameController.StrikedStone, OnHittedStone);
+                AddObserver(Notifications.StoneStrikedByJump, OnHittedStone);
                 break;
         }
 
-        AddObserver(NotificationCode.PoisonGas.SpreadPoison, OnDamaged);
-        AddObserver(NotificationCode.SideAttacker.ShootMissile, OnDamaged);
-        AddObserver(NotificationCode.Player.KilledByPoison, OnDead);
-        AddObserver(NotificationCode.Player.KilledByEnemy, OnDead);
+        AddObserver(Notifications.DamagedByPoisonGas, OnDamaged);
+        AddObserver(Notifications.DamagedBySideAttacker, OnDamaged);
+        AddObserver(Notifications.PlayerKilledByPoison, OnDead);
+        AddObserver(Notifications.PlayerKilledBySideAttacker, OnDead);
     }
 
     public void UsedSkill()
@@ -561,14 +561,14 @@ public class Player : Character
         {
             switch (notiID)
             {
-                case NotificationCode.SideAttacker.ShootMissile:
+                case Notifications.DamagedBySideAttacker:
                     if (ActivatedSkill == eSkillEffect.EscapeFromSideAttacker)
                     {
                         ChangeState(PlayerStateCode.EscapeDanger);
                     }
                     else
                     {
-                        SceneDirector.Notification.Send(NotificationCode.Player.KilledByEnemy, parameters[0]);
+                        SceneDirector.Notification.Send(Notifications.PlayerKilledBySideAttacker, parameters[0]);
                         if (eSkillCondition.OnCollisionToAllType == _skillCondition)
                         {
                             ActivateSkill();
@@ -576,14 +576,14 @@ public class Player : Character
                     }
                     break;
 
-                case NotificationCode.PoisonGas.SpreadPoison:
+                case Notifications.DamagedByPoisonGas:
                     if (ActivatedSkill == eSkillEffect.EscapeFromPoisonGas)
                     {
                         ChangeState(PlayerStateCode.EscapeDanger);
                     }
                     else
                     {
-                        SceneDirector.Notification.Send(NotificationCode.Player.KilledByPoison, parameters[0]);
+                        SceneDirector.Notification.Send(Notifications.PlayerKilledByPoison, parameters[0]);
                     }
                     break;
             }
@@ -598,7 +598,7 @@ public class Player : Character
         }
         else
         {
-            SceneDirector.Notification.Send(NotificationCode.GameController.GameOver);
+            SceneDirector.Notification.Send(Notifications.GameOver);
         }
     }
 
@@ -659,59 +659,59 @@ public class Player : Character
         if (UnityEngine.Random.Range(0.0f, 1.0f) <= chance)
         {
             Glow(Colors.YellowGlow, 0.35f);
-            SceneDirector.Notification.Send(NotificationCode.Skill.GetCoin, Mathf.FloorToInt(SkillValue1));
+            SceneDirector.Notification.Send(Notifications.AcquiredCoinBySkill, Mathf.FloorToInt(SkillValue1));
         }
     }
 
     private void MakesMovingFloorsToSlow()
     {
         Glow(Colors.YellowGlow, 0.35f);
-        SceneDirector.Notification.Send(NotificationCode.Skill.SlowMovingFloors, this, SkillValue1);
+        SceneDirector.Notification.Send(Notifications.SlowMovingFloorsBySkill, this, SkillValue1);
     }
 
     private void MakesLevelObjectsToStop()
     {
         Glow(Colors.YellowGlow, 0.35f);
-        SceneDirector.Notification.Send(NotificationCode.Skill.StopLevelObjects, this);
+        SceneDirector.Notification.Send(Notifications.StopLevelObjectsBySkill, this);
     }
 
     private void Resurrect()
     {
         float currentPositionY = transform.position.y;
-        SceneDirector.Notification.Send(NotificationCode.Skill.ResurrectOnObjectPosition, currentPositionY);
+        SceneDirector.Notification.Send(Notifications.RequedtedResurrection, currentPositionY);
     }
 
     private void ShootCowboyShot()
     {
         Glow(Colors.YellowGlow, 0.35f);
-        SceneDirector.Notification.Send(NotificationCode.Skill.ShotCowBoyBullet, SkillValue1, SkillValue2);
+        SceneDirector.Notification.Send(Notifications.CowboyShotBySkill, SkillValue1, SkillValue2);
     }
 
     private void ReadyToPlaySound()
     {
-        AddObserver(NotificationCode.GameScene.Started, OnGameStartBGM);
-        AddObserver(NotificationCode.SkillChracter.Tutorial, OnGameStartBGM);
+        AddObserver(Notifications.GameStart, OnGameStartBGM);
+        AddObserver(Notifications.TutorialStart, OnGameStartBGM);
 
-        AddObserver(NotificationCode.Player.StateMoveStarted, OnPlayerSound);
-        AddObserver(NotificationCode.Player.StateJumpStarted, OnPlayerSound);
-        AddObserver(NotificationCode.Player.StateJumpToDown, OnPlayerSound);
-        AddObserver(NotificationCode.Player.KilledByEnemy, OnPlayerSound);
-        AddObserver(NotificationCode.Player.KilledByPoison, OnPlayerSound);
-        AddObserver(NotificationCode.Skill.SlowMovingFloors, OnPlayerSound);
-        AddObserver(NotificationCode.Skill.StopLevelObjects, OnPlayerSound);
+        AddObserver(Notifications.PlayerMove, OnPlayerSound);
+        AddObserver(Notifications.PlayerJump, OnPlayerSound);
+        AddObserver(Notifications.PlayerJumpToDown, OnPlayerSound);
+        AddObserver(Notifications.PlayerKilledBySideAttacker, OnPlayerSound);
+        AddObserver(Notifications.PlayerKilledByPoison, OnPlayerSound);
+        AddObserver(Notifications.SlowMovingFloorsBySkill, OnPlayerSound);
+        AddObserver(Notifications.StopLevelObjectsBySkill, OnPlayerSound);
 
-        AddObserver(NotificationCode.CoinPocket.StateJumpStarted, OnCoinPocketSound);
-        AddObserver(NotificationCode.CoinPocket.LandedOnFloor, OnCoinPocketSound);
+        AddObserver(Notifications.CoinPocketJumped, OnCoinPocketSound);
+        AddObserver(Notifications.CoinPocketLanded, OnCoinPocketSound);
 
-        AddObserver(NotificationCode.ItemLooting.LootItem, OnItemLootSound);
-        AddObserver(NotificationCode.Skill.GetCoin, OnItemLootSound);
+        AddObserver(Notifications.ItemLooted, OnItemLootSound);
+        AddObserver(Notifications.AcquiredCoinBySkill, OnItemLootSound);
 
-        AddObserver(NotificationCode.GameController.StrikedStone, OnStoneSound);
-        AddObserver(6001, OnPoisonGasSound);
-        AddObserver(5010, OnSideAttackerSignalSound);
-        AddObserver(NotificationCode.ToxicMon.StateJumpToDown, OnToxicMonJumpToDownSound);
+        AddObserver(Notifications.StoneStrikedByJump, OnStoneSound);
+        AddObserver(Notifications.PoisonGasActivated, OnPoisonGasSound);
+        AddObserver(Notifications.SideAttackerShooted, OnSideAttackerSignalSound);
+        AddObserver(Notifications.ToxicMonJumpToDown, OnToxicMonJumpToDownSound);
 
-        AddObserver(NotificationCode.GameController.ShowEnding, OnEndingBGM);
+        AddObserver(Notifications.ArrivedStageEnd, OnEndingBGM);
 
         SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/BlackGirl_Dead");
         SoundManager.Instance.LoadEffectSound("Sounds/SFX/Character/character01_killed");
@@ -725,7 +725,7 @@ public class Player : Character
     {
         SoundManager.Instance.PlayBGMWithFadeIn(CharacterInfo.GetResourcePath("BGM"), true);
 
-        AddObserver(NotificationCode.Player.LandedOnFloor, OnPlayerSound);
+        AddObserver(Notifications.PlayerLandedOnFloor, OnPlayerSound);
     }
 
     private void OnEndingBGM(int notiID, object[] parameters)
@@ -739,20 +739,20 @@ public class Player : Character
 
         switch (notiID)
         {
-            case NotificationCode.Player.StateMoveStarted:
+            case Notifications.PlayerMove:
                 {
                     soundResourcePath = CharacterInfo.GetResourcePath("MoveSound");
                 }
                 break;
 
-            case NotificationCode.Player.StateJumpStarted:
-            case NotificationCode.Player.StateJumpToDown:
+            case Notifications.PlayerJump:
+            case Notifications.PlayerJumpToDown:
                 {
                     soundResourcePath = CharacterInfo.GetResourcePath("JumpSound");
                 }
                 break;
 
-            case NotificationCode.Player.LandedOnFloor:
+            case Notifications.PlayerLandedOnFloor:
                 {
                     if (true == _muteLandSound)
                     {
@@ -765,18 +765,18 @@ public class Player : Character
                 }
                 break;
 
-            case NotificationCode.Player.KilledByEnemy:
-            case NotificationCode.Player.KilledByPoison:
+            case Notifications.PlayerKilledBySideAttacker:
+            case Notifications.PlayerKilledByPoison:
                 {
                     soundResourcePath = CharacterInfo.GetResourcePath("DeadSound");
                 }
                 break;
 
-            case NotificationCode.Player.StrikedStone:
+            case Notifications.StoneStrikedByJump:
                 break;
 
-            case NotificationCode.Skill.SlowMovingFloors:
-            case NotificationCode.Skill.StopLevelObjects:
+            case Notifications.SlowMovingFloorsBySkill:
+            case Notifications.StopLevelObjectsBySkill:
                 {
                     soundResourcePath = "Sounds/SFX/Skill/SkillActivated";
                 }
@@ -800,13 +800,13 @@ public class Player : Character
 
         switch (notiID)
         {
-            case NotificationCode.CoinPocket.StateJumpStarted:
+            case Notifications.CoinPocketJumped:
                 {
                     soundResourcePath = "Sounds/SFX/LevelObjects/CoinPocket_Jump";
                 }
                 break;
 
-            case NotificationCode.CoinPocket.LandedOnFloor:
+            case Notifications.CoinPocketLanded:
                 {
                     soundResourcePath = "Sounds/SFX/Character/character01_land";
                 }

@@ -22,7 +22,7 @@ public class PlayerJumpState : FSMState<Player>
             owner.RigidBody.velocity = _jumpPower;
             owner.BoxCollider.enabled = false;
 
-            SceneDirector.Notification.Send(eNoti.PlayerJump, Value1);
+            SceneDirector.Notification.Send(Notifications.PlayerJump, Value1);
         }    
     }
 

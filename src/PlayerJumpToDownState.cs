@@ -19,7 +19,7 @@ public class PlayerJumpToDownState : PlayerLandingStateBase
         {
             rayLength = owner.BoxCollider.size.y;
 
-            SceneDirector.Notification.Send(eNoti.PlayerJumpToDown);
+            SceneDirector.Notification.Send(Notifications.PlayerJumpToDown);
         }    
 
         Vector3 startRayPos = owner.transform.position;

@@ -11,7 +11,7 @@ public class PlayerKilledByPoison : FSMState<Player>
         owner.DetachPhysics();
         owner.KilledByPosison();
 
-        SceneDirector.Notification.Send(eNoti.FadeOut);
+        SceneDirector.Notification.Send(Notifications.FadeOut);
     }
 
     public override void Execute(Player owner)

@@ -10,7 +10,7 @@ public class PlayerLandingStateBase : FSMState<Player>
 
     public override void Enter(Player owner)
     {
-        _playerLandingObserverCanceller = SceneDirector.Notification.AddObserver(eNoti.PlayerLanding, delegate (int notiID, object[] parameters)
+        _playerLandingObserverCanceller = SceneDirector.Notification.AddObserver(Notifications.PlayerLandedOnFloor, delegate (int notiID, object[] parameters)
         {
             if(owner.RigidBody != null)
                 owner.RigidBody.velocity = Vector2.zero;

@@ -34,6 +34,6 @@ public class PlayerMoveState : PlayerLandingStateBase
         // Move.
         owner.RigidBody.velocity = _movePower;
 
-        SceneDirector.Notification.Send(eNoti.PlayerSideJump);
+        SceneDirector.Notification.Send(Notifications.PlayerMove);
     }
 }

@@ -10,7 +10,7 @@ public class PlayerReadyToJumpState : FSMState<Player>
     {
         owner.LinkedAnimator.SetInteger("StateId", 1);
 
-        SceneDirector.Notification.Send(eNoti.PlayerReadyToJump);
+        SceneDirector.Notification.Send(Notifications.PlayerDown);
     
         _gameScene = SceneDirector.Instance as GameSceneDirector;
     }
@@ -23,10 +23,10 @@ public class PlayerReadyToJumpState : FSMState<Player>
 
     public override void Exit(Player owner)
     {
-        SceneDirector.Notification.Send(eNoti.PlayerEndReadyToJump);
+        SceneDirector.Notification.Send(Notifications.ReleasePlayerDown);
 
         if(_cameraDown)
-            SceneDirector.Notification.Send(eNoti.CameraUpDown, false);
+            SceneDirector.Notification.Send(Notifications.CameraDown, false);
 
         _elapsedTime = 0f;
         _cameraDown = false;

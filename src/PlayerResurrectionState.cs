@@ -18,6 +18,6 @@ public class PlayerResurrectionState : FSMState<Player>
 
     public override void Exit(Player owner)
     {
-        SceneDirector.Notification.Send(eNoti.OnResurrected, owner.gameObject);
+        SceneDirector.Notification.Send(Notifications.Resurrected, owner.gameObject);
     }
 }

@@ -36,7 +36,7 @@ public class PoisonGas : MonoBehaviour
         _collider.enabled = true;
         _damagedToPlayer = false;
 
-        _stopBySkillCanceller = SceneDirector.Notification.AddObserver(NotificationList.PauseObstacle, (notiID, parameters) =>
+        _stopBySkillCanceller = SceneDirector.Notification.AddObserver(Notifications.StopLevelObjectsBySkill, (notiID, parameters) =>
         {
             Player player = parameters[0] as Player;
             if (Mathf.Abs(transform.position.y - player.transform.position.y) < 10f)
@@ -119,7 +119,7 @@ public class PoisonGas : MonoBehaviour
             }
             _damagedToPlayer = true;
             _collider.enabled = false;
-            SceneDirector.Notification.Send(NotificationList.CheckGameOver, this);
+            SceneDirector.Notification.Send(Notifications.DamagedByPoisonGas, this);
         }
     }
 
@@ -153,7 +153,7 @@ public class PoisonGas : MonoBehaviour
             _collider.offset = _colliderOffset;
         });
 
-        SceneDirector.Notification.Send(NotificationList.ObstacleCreated, this.transform.position);
+        SceneDirector.Notification.Send(Notifications.PoisonGasActivated, this.transform.position);
     }
 
     private void Deactivate()

@@ -29,18 +29,18 @@ public class PoisonRiver : MonoBehaviour
     {
         _upVelocity = Velocity;
 
-        SceneDirector.Notification.AddObserver(NotificationList.PlayerCreated, (notiID, param) =>
+        SceneDirector.Notification.AddObserver(Notifications.ReadyToPlayer, (notiID, param) =>
         {
             GameObject objPlayer = param[0] as GameObject;
             _player = objPlayer.GetComponent<Player>();
         });
 
-        SceneDirector.Notification.AddObserver(NotificationList.GameStarted, OnGameStateChanged);
-        SceneDirector.Notification.AddObserver(NotificationList.EndFakeGame, OnGameStateChanged);
-        SceneDirector.Notification.AddObserver(NotificationList.ExitedGame, OnGameStateChanged);
-        SceneDirector.Notification.AddObserver(NotificationList.GameOver, OnGameStateChanged);
-        SceneDirector.Notification.AddObserver(NotificationList.StartedRessurction, OnGameStateChanged);
-        SceneDirector.Notification.AddObserver(NotificationList.PlayerJumped, OnGameStateChanged);
+        SceneDirector.Notification.AddObserver(Notifications.GameStart, OnGameStateChanged);
+        SceneDirector.Notification.AddObserver(Notifications.TutorialFinished, OnGameStateChanged);
+        SceneDirector.Notification.AddObserver(Notifications.GameOver, OnGameStateChanged);
+        SceneDirector.Notification.AddObserver(Notifications.PlayerKilledByPoison, OnGameStateChanged);
+        SceneDirector.Notification.AddObserver(Notifications.Resurrected, OnGameStateChanged);
+        SceneDirector.Notification.AddObserver(Notifications.StoneStrikedByJump, OnGameStateChanged);
 
         if (SceneDirector.Instance.Type == eDirectorType.Game)
         {
@@ -59,12 +59,12 @@ public class PoisonRiver : MonoBehaviour
         if (LayerMask.NameToLayer("Player") == collider.gameObject.layer)
         {
             collider.gameObject.GetComponent<Player>().DisableRessurction();
-            SceneDirector.Notification.Send(NotificationList.GameOver);
+            SceneDirector.Notification.Send(Notifications.PlayerKilledByPoison);
             _playingGame = false;
         }
         else
         {
-            SceneDirector.Notification.Send(NotificationList.ObstacleExpired, collider.gameObject);
+            SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, collider.gameObject);
         }
     }
 
@@ -72,13 +72,13 @@ public class PoisonRiver : MonoBehaviour
     {
         switch (notiID)
         {
-            case NotificationList.GameStarted:
-            case NotificationList.EndFakeGame:
+            case Notifications.GameStart:
+            case Notifications.TutorialFinished:
                 {
                     _playingGame = true;
                 }
                 break;
-            case NotificationList.StartedRessurction:
+            case Notifications.Resurrected:
                 {
                     DelegationWorker.CreateReservedJob(2f, () =>
                     {
@@ -88,10 +88,10 @@ public class PoisonRiver : MonoBehaviour
                     });
                 }
                 break;
-            case NotificationList.ExitedGame:
-            case NotificationList.GameOver:
-            case NotificationList.PlayerJumped:
-            case (int)eNotificationShortRange.Stone.Block:
+            case Notifications.GameOver:
+            case Notifications.PlayerKilledByPoison:
+            case Notifications.StoneStrikedByJump:
+            case Notifications.StoneBlock:
                 {
                     _playingGame = false;
                 }

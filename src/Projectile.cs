@@ -43,7 +43,7 @@ public class Projectile : MonoBehaviour
     {
         _sprite.FadeOutAlpha(0.1f);
         Stop();
-        SceneDirector.Notification.Send(NotificationCode.Projectile.Released, gameObject);
+        SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);
     }
 
     private void OnTriggerEnter2D(Collider2D collider)

@@ -12,23 +12,23 @@ public class ReadyToSideMoveTutorial : FSMState<GameSceneDirector>
         var finger = GuideFinger.Show();
         finger.Guide(GuideFinger.eGuideType.Touch);
 
-        SceneDirector.Notification.Send(eNoti.TutorialMessage, true
+        SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, true
         ,SceneDirector.String.Get("UI", "TUTORIAL_TOUCH"));
 
-        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(Notifications.InputOnTutorial, delegate(int notiID, object[] parameters)
         {
             var inputType = (InputBroadcaster.eInputType)parameters[0];
             if(inputType == InputBroadcaster.eInputType.BeginTouch)
-                SceneDirector.Notification.Send(eNoti.PlayerHoldingTouch);
+                SceneDirector.Notification.Send(Notifications.ScreenTouchDown);
 
             else if(inputType == InputBroadcaster.eInputType.EndTouch)
             {
-                SceneDirector.Notification.Send(eNoti.PlayerReleaseInput);
+                SceneDirector.Notification.Send(Notifications.ScreenTouchUp);
 
                 // Delay release input time.
                 DelegationWorker.CreateReservedJob(0.2f, () =>
                 {
-                    SceneDirector.Notification.Send(eNoti.PlayerReleaseInput);
+                    SceneDirector.Notification.Send(Notifications.ScreenTouchUp);
                     if(_lockProgressNextStep == false)
                     {
                         owner.ProgressNextTutorialStep();

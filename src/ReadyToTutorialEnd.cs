@@ -11,17 +11,17 @@ public class ReadyToTutorialEnd : FSMState<GameSceneDirector>
     {
         GuideFinger.Hide();
 
-        SceneDirector.Notification.Send(eNoti.TutorialMessage, true
+        SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, true
         ,SceneDirector.String.Get("UI", "TUTORIAL_END"));
 
         DelegationWorker.CreateReservedJob(0.1f, () =>
         {
-            _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+            _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(Notifications.InputOnTutorial, delegate(int notiID, object[] parameters)
             {
                 var inputType = (InputBroadcaster.eInputType)parameters[0];
                 owner.BroadcastInputNotification(inputType);
 
-                SceneDirector.Notification.Send(eNoti.TutorialMessage, false);
+                SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, false);
                 owner.ProgressNextTutorialStep();
             });
         });

@@ -96,19 +96,19 @@ public class SceneDirector : MonoBehaviour
 		switch (inputType)
 		{
 			case InputBroadcaster.eInputType.BeginTouch:
-				Notification.Send(100);
+				Notification.Send(Notifications.ScreenTouchDown);
 				break;
 			case InputBroadcaster.eInputType.EndTouch:
-				Notification.Send(101);
+				Notification.Send(Notifications.ScreenTouchUp);
 				break;
 			case InputBroadcaster.eInputType.LeftSwipe:
-				Notification.Send(102);
+				Notification.Send(Notifications.LeftSwipe);
 				break;
 			case InputBroadcaster.eInputType.RightSwipe:
-				Notification.Send(103);
+				Notification.Send(Notifications.RightSwipe);
 				break;
 			case InputBroadcaster.eInputType.DownSwipe:
-				Notification.Send(104);
+				Notification.Send(Notifications.DownSwipe);
 				break;
 		}
 
@@ -143,8 +143,8 @@ public class SceneDirector : MonoBehaviour
 		_stringTable.LoadStringTable("UI");
 		_stringTable.LoadStringTable("Character");
 
-		Notification.AddObserver(11000, OnMessagePopup);
-		Notification.AddObserver(11001, OnMessagePopup);
+		Notification.AddObserver(Notifications.SimpleMessagePopup, OnMessagePopup);
+		Notification.AddObserver(Notifications.YesOrNoMessagePopup, OnMessagePopup);
 	}
 
 	protected virtual void Start()
@@ -207,7 +207,7 @@ public class SceneDirector : MonoBehaviour
 	{
 		switch (notiID)
 		{
-			case 11000:
+			case Notifications.SimpleMessagePopup:
 				{
 					string	message	 = parameters[0] as string;
 					Action	onYesOfPopup = null;
@@ -219,7 +219,7 @@ public class SceneDirector : MonoBehaviour
 				}
 				break;
 
-			case 11001:
+			case Notifications.YesOrNoMessagePopup:
 				{
 					string	message	 = parameters[0] as string;
 					Action	onYesOfPopup = null;

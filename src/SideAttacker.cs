@@ -21,7 +21,7 @@ public class SideAttacker : MonoBehaviour
 
     private void OnEnable()
     {
-        _stopBySkillCanceller = SceneDirector.Notification.AddObserver(NotificationList.PauseObstacle, (notiID, parameters) =>
+        _stopBySkillCanceller = SceneDirector.Notification.AddObserver(Notifications.StopLevelObjectsBySkill, (notiID, parameters) =>
         {
             Player player = parameters[0] as Player;
             if (Mathf.Abs(transform.position.y - player.transform.position.y) < 10f)
@@ -95,7 +95,7 @@ public class SideAttacker : MonoBehaviour
                 && player.StateCode != (int)Player.eState.RessurctionStart
                 && player.StateCode != (int)Player.eState.UpperDragonJump)
             {
-                SceneDirector.Notification.Send(NotificationList.HitSideAttacker, gameObject);
+                SceneDirector.Notification.Send(Notifications.DamagedBySideAttacker, gameObject);
                 _sendedDamageToPlayer = true;
             }
 
@@ -129,7 +129,7 @@ public class SideAttacker : MonoBehaviour
 
                         DelegationWorker.CreateReservedJob(1f, () =>
                         {
-                            SceneDirector.Notification.Send(NotificationList.ObstacleExpired, gameObject);
+                            SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);
                         });
                     }
                 }
@@ -145,7 +145,7 @@ public class SideAttacker : MonoBehaviour
             newPositionX += Time.deltaTime * _velocity;
             if (newPositionX > _maxPositionX)
             {
-                SceneDirector.Notification.Send(NotificationList.ObstacleExpired, gameObject);
+                SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);
                 gameObject.SetActive(false);
             }
         }
@@ -154,7 +154,7 @@ public class SideAttacker : MonoBehaviour
             newPositionX -= Time.deltaTime * _velocity;
             if (newPositionX < -_maxPositionX)
             {
-                SceneDirector.Notification.Send(NotificationList.ObstacleExpired, gameObject);
+                SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);
                 gameObject.SetActive(false);
             }
         }

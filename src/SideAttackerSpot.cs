@@ -73,7 +73,7 @@ public class SideAttackerSpot : MonoBehaviour
         newSignalObject.transform.parent = this.transform;
         
         newSignalObject.GetComponent<Animator>().Play("signal");
-        SceneDirector.Notification.Send(NotificationList.WarnToObstacle, newSignalObject.transform.position);
+        SceneDirector.Notification.Send(Notifications.SideAttackerShooted, newSignalObject.transform.position);
 
         SpriteRenderer sprite = newSignalObject.GetComponentInChildren<SpriteRenderer>();
         sprite.SetAlpha(1f);
@@ -102,12 +102,12 @@ public class SideAttackerSpot : MonoBehaviour
 
     private void OnEnable()
     {
-        _onGameOverCanceller = SceneDirector.Notification.AddObserver(NotificationList.ExitedGame, (notiID, parameters) =>
+        _onGameOverCanceller = SceneDirector.Notification.AddObserver(Notifications.GameOver, (notiID, parameters) =>
         {
             _bAllowedShot = false;
         });
 
-        _stopBySkillCanceller = SceneDirector.Notification.AddObserver(NotificationList.PauseObstacle, (notiID, parameters) =>
+        _stopBySkillCanceller = SceneDirector.Notification.AddObserver(Notifications.StopLevelObjectsBySkill, (notiID, parameters) =>
         {
             Player player = parameters[0] as Player;
             if (Mathf.Abs(transform.position.y - player.transform.position.y) < 10f)

@@ -18,28 +18,28 @@ public class SideMoveTutorial : FSMState<GameSceneDirector>
         // Exception. posY : 3
         finger.transform.parent.position = new Vector3(0.25f, 3, 0);
 
-        SceneDirector.Notification.Send(eNoti.TutorialMessage, true,
+        SceneDirector.Notification.Send(Notifications.NotifyingMessageOnHUD, true,
         SceneDirector.String.Get("UI", "TUTORIAL_SIDE_MOVE"));
 
-        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(eNoti.PlayerInputMode, delegate(int notiID, object[] parameters)
+        _escaperFromTutorialInput = SceneDirector.Notification.AddObserver(Notifications.InputOnTutorial, delegate(int notiID, object[] parameters)
         {
             var inputType = (InputBroadcaster.eInputType)parameters[0];
             if(inputType == InputBroadcaster.eInputType.BeginTouch)
-                SceneDirector.Notification.Send(eNoti.PlayerHoldingTouch);
+                SceneDirector.Notification.Send(Notifications.ScreenTouchDown);
                 
             else if(inputType == InputBroadcaster.eInputType.EndTouch || inputType == InputBroadcaster.eInputType.DownSwipe)
                 this.LinkedPlayer.ChangeState(eStateId.Idle, 0);
 
             else if(inputType == InputBroadcaster.eInputType.LeftSwipe)
-                SceneDirector.Notification.Send(eNoti.PlayerLeftInput);
+                SceneDirector.Notification.Send(Notifications.LeftSwipe);
                 
             else if(inputType == InputBroadcaster.eInputType.RightSwipe)
-                SceneDirector.Notification.Send(eNoti.PlayerRightInput);
+                SceneDirector.Notification.Send(Notifications.RightSwipe);
         });
 
         int acquiredCoinCount = 0;
 
-        _escaperFromCoinObserver = SceneDirector.Notification.AddObserver(eNoti.PlayerAcquireItem, delegate(int notiID, object[] parameters)
+        _escaperFromCoinObserver = SceneDirector.Notification.AddObserver(Notifications.ItemLooted, delegate(int notiID, object[] parameters)
         {
             var itemType = (eItemType)parameters[0];
 

@@ -43,32 +43,32 @@ public class SpringCamera : MonoBehaviour
         _camera = GetComponent<Camera>();
         enabled = false;
 
-        SceneDirector.Notification.AddObserver((int)eNotiID.GAME_OVER,            OnNotification); 
-        SceneDirector.Notification.AddObserver((int)eNotiID.RESTART,              OnNotification); 
-        SceneDirector.Notification.AddObserver((int)eNotiID.RESUME,               OnNotification);
-        SceneDirector.Notification.AddObserver((int)eNotiID.PAUSE_END,            OnNotification);
-        SceneDirector.Notification.AddObserver((int)eNotiID.NEW_RECORD_BEST_FLOOR,OnNotification);
-        SceneDirector.Notification.AddObserver((int)eNotiID.CLOSE_LEVEL,          OnNotification);
+        SceneDirector.Notification.AddObserver(Notifications.GameOver,          OnNotification); 
+        SceneDirector.Notification.AddObserver(Notifications.Restart,           OnNotification); 
+        SceneDirector.Notification.AddObserver(Notifications.Resume,            OnNotification);
+        SceneDirector.Notification.AddObserver(Notifications.PauseEnd,          OnNotification);
+        SceneDirector.Notification.AddObserver(Notifications.ChangedBestRecord, OnNotification);
+        SceneDirector.Notification.AddObserver(Notifications.CloseLevel,        OnNotification);
 
-        SceneDirector.Notification.AddObserver((int)eNotiID.PLAYER_READY_TO_SHOW,    OnReadyToPlayer);
-        SceneDirector.Notification.AddObserver((int)eNotiID.PLAYER_JUMP,    OnPlayerJump);
-        SceneDirector.Notification.AddObserver((int)eNotiID.TURNON_CAMERA_DOWN,    OnCameraDown);
+        SceneDirector.Notification.AddObserver(Notifications.ReadyToPlayer,    OnReadyToPlayer);
+        SceneDirector.Notification.AddObserver(Notifications.PlayerJump,    OnPlayerJump);
+        SceneDirector.Notification.AddObserver(Notifications.CameraDown,    OnCameraDown);
     }
 
     void OnNotification(int notiID, params object[] parameters)
     {
         switch (notiID)
         {
-            case (int)eNotiID.RESTART:
-            case (int)eNotiID.NEW_RECORD_BEST_FLOOR:
-            case (int)eNotiID.CLOSE_LEVEL:
-            case (int)eNotiID.GAME_OVER:
+            case Notifications.Restart:
+            case Notifications.ChangedBestRecord:
+            case Notifications.CloseLevel:
+            case Notifications.GameOver:
                 this.enabled = false;
                 break;
 
-            case (int)eNotiID.RESUME:
-            case (int)eNotiID.RESUME_TIMEOVER:
-            case (int)eNotiID.PAUSE_END:
+            case Notifications.Resume:
+            case Notifications.ResumeTimeOver:
+            case Notifications.PauseEnd:
                 this.enabled = true;
                 break;
         }

@@ -22,18 +22,18 @@ public class Stone : MonoBehaviour
             _rigidbody.velocity = new Vector2(0, flyAwayPower);
             if (notByJump == false)
             {
-                SceneDirector.Notification.Send(NotificationList.PlayerJumped, true, gameObject);
+                SceneDirector.Notification.Send(Notifications.StoneStrikedByJump, true, gameObject);
             }
             DelegationWorker.CreateReservedJob(1f, () =>
             {
-                SceneDirector.Notification.Send(NotificationList.ObstacleExpired, gameObject);
+                SceneDirector.Notification.Send(Notifications.NeedsToObjectPooling, gameObject);
             });
         }
         else
         {
             if (notByJump == false)
             {
-                SceneDirector.Notification.Send(NotificationList.PlayerJumped, false, gameObject);
+                SceneDirector.Notification.Send(Notifications.StoneStrikedByJump, false, gameObject);
             }
             _animator.SetTrigger("Block");
             --Life;

@@ -24,7 +24,7 @@ public class TestSceneDirector : SceneDirector
 		_player = GameObject.FindObjectOfType<Player>();
 		if (_player != null) { _player.SetCharacter(eCharacterType.Edge); }
 
-		Notification.Send(2002);
+		Notification.Send(Notifications.TestStart);
     }
 
 	protected override void OnInput(InputBroadcaster.eInputType inputType)

@@ -28,7 +28,7 @@ public class ToxicMon : MonoBehaviour
                 && player.StateCode != (int)Player.eState.RessurctionStart
                 && player.StateCode != (int)Player.eState.UpperDragonJump)
             {
-                SceneDirector.Notification.Send(NotificationList.GameOver);
+                SceneDirector.Notification.Send(Notifications.PlayerKilledByPoison);
                 _sendedDamageToPlayer = true;
             }
         }
@@ -142,7 +142,7 @@ public class ToxicMon : MonoBehaviour
         ProcessingToDown = true;
         GetOffFromMovingFloor();
 
-        SceneDirector.Notification.Send(NotificationList.ObstacleMovedDown, transform.position);
+        SceneDirector.Notification.Send(Notifications.ToxicMonJumpToDown, transform.position);
 
         _nextPosition = transform.position;
         _nextPosition.y -= 2f;

@@ -221,7 +221,7 @@ public class UserData
         if(floorOnThisGame > BestRecord)
         {
             BestRecord = floorOnThisGame;
-            SceneDirector.Notification.Send((int)Notification.Event.BestRecordUpdated, BestRecord);
+            SceneDirector.Notification.Send(Notifications.ChangedBestRecord, BestRecord);
         }
 
         CheckEasterEggActivate(floorOnThisGame);
