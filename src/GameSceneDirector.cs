@@ -401,7 +401,7 @@ public class GameSceneDirector : SceneDirector
             _player.ShowResurrectionEffect();
             DelegationWorker.CreateReservedJob(0.01f, () =>
             {
-                _player.ChangeState(ePlayerState.AfterFlashed);
+                _player.ChangeState(eStateId.Resurrection);
             });
         });
     }

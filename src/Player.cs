@@ -5,13 +5,10 @@ using UnityEngine;
 
 public class Player : Character
 {
-    // States other objects compare with StateCode (same values as eStateId)
+    // A state other objects compare with StateCode; no eStateId has its value
     public enum eState
     {
         Boosting = -1,
-        Jumping = eStateId.Jump,
-        UpperDragonJump = eStateId.EscapeDanger,
-        RessurctionStart = eStateId.Resurrection,
     }
 
     public float JumpSpeed = 10.0f;
@@ -105,8 +102,8 @@ public class Player : Character
             return false;
         }
 
-        if (StateCode == PlayerStateCode.Idle ||
-            StateCode == PlayerStateCode.ReadyToJump)
+        if (StateCode == eStateId.Idle ||
+            StateCode == eStateId.Jumpready)
         {
             if (!LockInput)
             {
@@ -119,9 +116,9 @@ public class Player : Character
 
     public bool IsDead()
     {
-        if (StateCode == PlayerStateCode.KilledByEnemy ||
-            StateCode == PlayerStateCode.KilledByPosion ||
-            StateCode == PlayerStateCode.WaitingForResurrection)
+        if (StateCode == eStateId.KilledByEnemy ||
+            StateCode == eStateId.KilledByPoison ||
+            StateCode == eStateId.Resurrection)
         {
             return true;
         }
@@ -150,12 +147,12 @@ public class Player : Character
 
     public void Jump(float powerRatio = 1.0f)
     {
-        _fsm.ChangeState(PlayerStateCode.Jump, JumpSpeed * powerRatio, 0.0f);
+        _fsm.ChangeState(eStateId.Jump, JumpSpeed * powerRatio, 0.0f);
     }
 
     public void GetOnAirballoon()
     {
-        ChangeState(PlayerStateCode.Idle);
+        ChangeState(eStateId.Idle);
         RigidBody.gravityScale = 0.0f;
         RigidBody.velocity = Vector3.zero;
         LockInput = true;
@@ -172,18 +169,18 @@ public class Player : Character
 
     protected override void Start()
     {
-        _fsm.AddState(PlayerStateCode.Idle, new PlayerIdleState());
-        _fsm.AddState(PlayerStateCode.ReadyToJump, new PlayerReadyToJumpState());
-        _fsm.AddState(PlayerStateCode.Jump, new PlayerJumpState());
-        _fsm.AddState(PlayerStateCode.Move, new PlayerMoveState());
-        _fsm.AddState(PlayerStateCode.Falling, new PlayerFallingState());
-        _fsm.AddState(PlayerStateCode.JumpToDown, new PlayerJumpToDownState());
-        _fsm.AddState(PlayerStateCode.EscapeDanger, new PlayerEscapeDangerState());
-        _fsm.AddState(PlayerStateCode.KilledByPosion, new PlayerKilledByPoison());
-        _fsm.AddState(PlayerStateCode.KilledByEnemy, new PlayerKilledByEnemy());
-        _fsm.AddState(PlayerStateCode.WaitingForResurrection, new PlayerResurrectionState());
+        _fsm.AddState(eStateId.Idle, new PlayerIdleState());
+        _fsm.AddState(eStateId.Jumpready, new PlayerReadyToJumpState());
+        _fsm.AddState(eStateId.Jump, new PlayerJumpState());
+        _fsm.AddState(eStateId.MoveState, new PlayerMoveState());
+        _fsm.AddState(eStateId.Falling, new PlayerFallingState());
+        _fsm.AddState(eStateId.JumpToDown, new PlayerJumpToDownState());
+        _fsm.AddState(eStateId.EscapeDanger, new PlayerEscapeDangerState());
+        _fsm.AddState(eStateId.KilledByPoison, new PlayerKilledByPoison());
+        _fsm.AddState(eStateId.KilledByEnemy, new PlayerKilledByEnemy());
+        _fsm.AddState(eStateId.Resurrection, new PlayerResurrectionState());
 
-        _fsm.Initialize(this, PlayerStateCode.Idle);
+        _fsm.Initialize(this, eStateId.Idle);
 
         AddObserver(Notifications.ScreenTouchDown, OnInput);
         AddObserver(Notifications.LeftSwipe, OnInput);
@@ -208,7 +205,7 @@ public class Player : Character
             SceneDirector.Notification.Send(Notifications.PlayerLandedOnFloor, position_y);
 
             Vector3 currentPos = transform.position;
-            if (PlayerStateCode.Falling == StateCode)
+            if (eStateId.Falling == StateCode)
             {
                 var hit = Physics2D.Raycast(currentPos, Vector2.up, 1.0f, 1 << LayerMask.NameToLayer("Enemy"));
                 if (null == hit.collider)
@@ -232,7 +229,7 @@ public class Player : Character
     {
         _fsm.Update();
 
-        if (PlayerStateCode.KilledByEnemy != StateCode)
+        if (eStateId.KilledByEnemy != StateCode)
         {
             if (gameObject.transform.position.x > AllowedPositionX)
             {
@@ -246,9 +243,9 @@ public class Player : Character
 
         if (null != RigidBody &&
             RigidBody.velocity.y < -6.0f &&
-            PlayerStateCode.Idle == StateCode)
+            eStateId.Idle == StateCode)
         {
-            ChangeState(PlayerStateCode.Falling);
+            ChangeState(eStateId.Falling);
         }
     }
 
@@ -269,11 +266,11 @@ public class Player : Character
                         FlipX(false);
                     }
                 }
-                ChangeState(PlayerStateCode.KilledByEnemy);
+                ChangeState(eStateId.KilledByEnemy);
                 break;
 
             case Notifications.PlayerKilledByPoison:
-                ChangeState(PlayerStateCode.KilledByPosion);
+                ChangeState(eStateId.KilledByPoison);
                 break;
         }
     }
@@ -300,7 +297,7 @@ public class Player : Character
                 var position = transform.position;
                 position.y -= 0.75f;
                 gameObject.SetPositionY(position.y);
-                ChangeState(PlayerStateCode.Falling);
+                ChangeState(eStateId.Falling);
             });
             DelegationWorker.CreateReservedJob(0.2f, () =>
             {
@@ -325,10 +322,10 @@ public class Player : Character
             return;
         }
 
-        if (_fsm.CurrentStateID == PlayerStateCode.KilledByEnemy ||
-            _fsm.CurrentStateID == PlayerStateCode.KilledByPosion ||
-            _fsm.CurrentStateID == PlayerStateCode.EscapeDanger ||
-            _fsm.CurrentStateID == PlayerStateCode.WaitingForResurrection)
+        if (_fsm.CurrentStateID == eStateId.KilledByEnemy ||
+            _fsm.CurrentStateID == eStateId.KilledByPoison ||
+            _fsm.CurrentStateID == eStateId.EscapeDanger ||
+            _fsm.CurrentStateID == eStateId.Resurrection)
         {
             return;
         }
@@ -336,9 +333,9 @@ public class Player : Character
         switch (notiID)
         {
             case Notifications.ScreenTouchDown:
-                if (StateCode == PlayerStateCode.Idle)
+                if (StateCode == eStateId.Idle)
                 {
-                    _fsm.ChangeState(PlayerStateCode.ReadyToJump);
+                    _fsm.ChangeState(eStateId.Jumpready);
                 }
                 break;
 
@@ -352,25 +349,25 @@ public class Player : Character
             case Notifications.LeftSwipe:
                 if (IsEnableJump())
                 {
-                    _fsm.ChangeState(PlayerStateCode.Move, -MoveSpeed.x, MoveSpeed.y);
+                    _fsm.ChangeState(eStateId.MoveState, -MoveSpeed.x, MoveSpeed.y);
                 }
                 break;
 
             case Notifications.RightSwipe:
                 if (IsEnableJump())
                 {
-                    _fsm.ChangeState(PlayerStateCode.Move, MoveSpeed.x, MoveSpeed.y);
+                    _fsm.ChangeState(eStateId.MoveState, MoveSpeed.x, MoveSpeed.y);
                 }
                 break;
 
             case Notifications.DownSwipe:
                 if (true == IsOn1F)
                 {
-                    _fsm.ChangeState(PlayerStateCode.Idle);
+                    _fsm.ChangeState(eStateId.Idle);
                 }
                 else
                 {
-                    _fsm.ChangeState(PlayerStateCode.JumpToDown);
+                    _fsm.ChangeState(eStateId.JumpToDown);
                 }
                 break;
 
@@ -555,7 +552,7 @@ public class Player : Character
 
         if (ActivatedSkill == eSkillEffect.EscapeFromAllAttack)
         {
-            ChangeState(PlayerStateCode.EscapeDanger);
+            ChangeState(eStateId.EscapeDanger);
         }
         else
         {
@@ -564,7 +561,7 @@ public class Player : Character
                 case Notifications.DamagedBySideAttacker:
                     if (ActivatedSkill == eSkillEffect.EscapeFromSideAttacker)
                     {
-                        ChangeState(PlayerStateCode.EscapeDanger);
+                        ChangeState(eStateId.EscapeDanger);
                     }
                     else
                     {
@@ -579,7 +576,7 @@ public class Player : Character
                 case Notifications.DamagedByPoisonGas:
                     if (ActivatedSkill == eSkillEffect.EscapeFromPoisonGas)
                     {
-                        ChangeState(PlayerStateCode.EscapeDanger);
+                        ChangeState(eStateId.EscapeDanger);
                     }
                     else
                     {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerEscapeDangerState : FSMState<Player>
 {
-    public PlayerEscapeDangerState() : base((int)eStateId.EscapeDanger) { }
+    public PlayerEscapeDangerState() : base(eStateId.EscapeDanger) { }
     
     public override void Enter(Player owner)
     {

@@ -1,6 +1,6 @@
 public class PlayerFallingState : PlayerLandingStateBase
 {
-    public PlayerFallingState() : base((int)eStateId.Falling) { }
+    public PlayerFallingState() : base(eStateId.Falling) { }
 
     public override void Enter(Player owner)
     {

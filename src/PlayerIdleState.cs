@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerIdleState : FSMState<Player>
 {
-    public PlayerIdleState() : base((int)eStateId.Idle) { }
+    public PlayerIdleState() : base(eStateId.Idle) { }
 
     public override void Enter(Player owner)
     {

@@ -6,7 +6,7 @@ public class PlayerJumpState : FSMState<Player>
     private Vector2 _jumpPower = new Vector2(0, 30f);
     private Player _owner = null;
     
-    public PlayerJumpState() : base((int)eStateId.Jump) { }
+    public PlayerJumpState() : base(eStateId.Jump) { }
 
     public override void Enter(Player owner)
     {

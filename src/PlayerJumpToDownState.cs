@@ -5,7 +5,7 @@ public class PlayerJumpToDownState : PlayerLandingStateBase
 {
     private List<Collider2D> _disabledColliders = new List<Collider2D>();
 
-    public PlayerJumpToDownState() : base((int)eStateId.JumpToDown) { }
+    public PlayerJumpToDownState() : base(eStateId.JumpToDown) { }
     
     public override void Enter(Player owner)
     {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerKilledByEnemy : FSMState<Player>
 {
-    public PlayerKilledByEnemy() : base((int)eStateId.KilledByEnemy) { }
+    public PlayerKilledByEnemy() : base(eStateId.KilledByEnemy) { }
 
     public override void Enter(Player owner)
     {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerKilledByPoison : FSMState<Player>
 {
-    public PlayerKilledByPoison() : base((int)eStateId.KilledByPoison) { }
+    public PlayerKilledByPoison() : base(eStateId.KilledByPoison) { }
 
     public override void Enter(Player owner)
     {

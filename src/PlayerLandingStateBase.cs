@@ -24,7 +24,7 @@ public class PlayerLandingStateBase : FSMState<Player>
                 {
                     if(SceneDirector.Instance.IsHoldingTouch)
                     {
-                        if((int)eStateId.Falling == StateID || (int)eStateId.Idle == StateID)
+                        if(eStateId.Falling == StateID || eStateId.Idle == StateID)
                             owner.ChangeState(eStateId.Jumpready, 0);
                         else
                             owner.ChangeState(eStateId.Idle, 0);

@@ -4,7 +4,7 @@ public class PlayerMoveState : PlayerLandingStateBase
 {
     private Vector2 _movePower = new Vector2(10f, 10f);
 
-    public PlayerMoveState() : base((int)eStateId.MoveState) { }
+    public PlayerMoveState() : base(eStateId.MoveState) { }
 
     public override void Enter(Player owner)
     {

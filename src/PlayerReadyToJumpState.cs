@@ -4,7 +4,7 @@ public class PlayerReadyToJumpState : FSMState<Player>
     private bool _cameraDown = false;
     private GameSceneDirector _gameScene;
 
-    public PlayerReadyToJumpState() : base((int)eStateId.Jumpready) { }
+    public PlayerReadyToJumpState() : base(eStateId.Jumpready) { }
 
     public override void Enter(Player owner)
     {

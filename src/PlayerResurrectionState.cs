@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerResurrectionState : FSMState<Player>
 {
-    public PlayerResurrectionState() : base((int)eStateId.Resurrection) { }
+    public PlayerResurrectionState() : base(eStateId.Resurrection) { }
 
     public override void Enter(Player owner)
     {

@@ -1,4 +1,4 @@
-// Player state ids. PlayerStateCode and ePlayerState are other names of the same values.
+// Player state ids: the FSM state of each Player state class, and Player.StateCode.
 
 public static class eStateId
 {
@@ -12,23 +12,4 @@ public static class eStateId
     public const int KilledByPoison = 7;
     public const int KilledByEnemy = 8;
     public const int Resurrection = 9;
-}
-
-public static class PlayerStateCode
-{
-    public const int Idle = eStateId.Idle;
-    public const int ReadyToJump = eStateId.Jumpready;
-    public const int Jump = eStateId.Jump;
-    public const int Move = eStateId.MoveState;
-    public const int Falling = eStateId.Falling;
-    public const int JumpToDown = eStateId.JumpToDown;
-    public const int EscapeDanger = eStateId.EscapeDanger;
-    public const int KilledByPosion = eStateId.KilledByPoison;
-    public const int KilledByEnemy = eStateId.KilledByEnemy;
-    public const int WaitingForResurrection = eStateId.Resurrection;
-}
-
-public static class ePlayerState
-{
-    public const int AfterFlashed = eStateId.Resurrection;
 }

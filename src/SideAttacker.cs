@@ -92,8 +92,8 @@ public class SideAttacker : MonoBehaviour
         {
             Player player = collider.gameObject.GetComponent<Player>();
             if (player.StateCode != (int)Player.eState.Boosting
-                && player.StateCode != (int)Player.eState.RessurctionStart
-                && player.StateCode != (int)Player.eState.UpperDragonJump)
+                && player.StateCode != eStateId.Resurrection
+                && player.StateCode != eStateId.EscapeDanger)
             {
                 SceneDirector.Notification.Send(Notifications.DamagedBySideAttacker, gameObject);
                 _sendedDamageToPlayer = true;

@@ -48,7 +48,7 @@ public class Stone : MonoBehaviour
     {
         if (collision.gameObject.tag == "Player")
         {
-            if (collision.gameObject.GetComponent<Player>().StateCode == (int)Player.eState.Jumping)
+            if (collision.gameObject.GetComponent<Player>().StateCode == eStateId.Jump)
             {
                 float newPositionX = gameObject.transform.position.y - _box.size.y * 1.5f;
                 collision.gameObject.SetPositionY(newPositionX);

@@ -25,8 +25,8 @@ public class ToxicMon : MonoBehaviour
         {
             Player player = collider.gameObject.GetComponent<Player>();
             if (player.StateCode != (int)Player.eState.Boosting
-                && player.StateCode != (int)Player.eState.RessurctionStart
-                && player.StateCode != (int)Player.eState.UpperDragonJump)
+                && player.StateCode != eStateId.Resurrection
+                && player.StateCode != eStateId.EscapeDanger)
             {
                 SceneDirector.Notification.Send(Notifications.PlayerKilledByPoison);
                 _sendedDamageToPlayer = true;
