@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J18 character select, J19 gacha.
+// Character select and gacha.
 public class CharacterSelectAndGachaTests
 {
     private static UserData User()

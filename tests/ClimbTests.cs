@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J4 climb, J5 coins, J6 hazards, J11 stage clear. The level is the seeded one of Play; hazard tests
+// Climb, coins, hazards, stage clear. The level is the seeded one of Play; hazard tests
 // put the game's own prefabs where the player is.
 public class ClimbTests
 {

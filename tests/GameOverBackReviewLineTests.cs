@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J8 game over, J17 back key, J16 review popup and easter egg, J23 best-record line.
+// Game over, back key, review popup and easter egg, best-record line.
 public class GameOverBackReviewLineTests
 {
     internal static GameSceneDirector Game => SceneDirector.Instance as GameSceneDirector;

@@ -6,7 +6,7 @@ using UnityEngine.Hosting;
 using Xunit;
 using static GameOverBackReviewLineTests;
 
-// J9 daily gift through the time server, J10 rewarded ad.
+// Daily gift through the time server, rewarded ad.
 public class GiftAndAdTests
 {
     [Fact]

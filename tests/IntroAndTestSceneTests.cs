@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J1 intro and sign-in, J20 test scene.
+// Intro and sign-in, test scene.
 public class IntroAndTestSceneTests
 {
     [Fact]

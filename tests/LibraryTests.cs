@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// The rules of the game's own library that every job rests on.
+// The rules of the game's own library that the game rests on.
 public class LibraryTests
 {
     [Fact]

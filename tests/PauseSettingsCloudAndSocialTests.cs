@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J12 pause and resume, J13 settings, J14 cloud save / load and purchase restore, J15 leaderboard and achievements.
+// Pause and resume, settings, cloud save / load and purchase restore, leaderboard and achievements.
 public class PauseSettingsCloudAndSocialTests
 {
     private static AudioSource Sound(string name) => Host.FindAll<AudioSource>().First(source => source.name == name);

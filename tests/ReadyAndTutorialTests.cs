@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J2 ready screen, J3 tutorial.
+// Ready screen, tutorial.
 public class ReadyAndTutorialTests
 {
     [Fact]

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J21 save data and the cloud saver, J22 level data.
+// Save data and the cloud saver, level data.
 public class SaveDataAndLevelDataTests
 {
     private static UserData User => (SceneDirector.Instance as GameSceneDirector).User;
@@ -84,9 +84,9 @@ public class SaveDataAndLevelDataTests
     public void GameLoadsTheEncryptedLevelDataAndItsEditingCallsWork()
     {
         using var play = new Play().Veteran().Load("Game");
-        const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
-        var level = typeof(GameSceneDirector).GetField("_level", field).GetValue(SceneDirector.Instance);
-        var data = (LevelData)typeof(LevelController).GetField("_levelData", field).GetValue(level);
+        const BindingFlags privateInstance = BindingFlags.Instance | BindingFlags.NonPublic;
+        var level = typeof(GameSceneDirector).GetField("_level", privateInstance).GetValue(SceneDirector.Instance);
+        var data = (LevelData)typeof(LevelController).GetField("_levelData", privateInstance).GetValue(level);
         Assert.Equal(0, Host.ErrorCount);
         var types = data.LevelGroupList.SelectMany(g => g.LevelObjectList).Select(i => i.Type).Distinct();
         Assert.Equal(System.Enum.GetValues<eLevelObjectType>().Skip(1), types.OrderBy(t => t));

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// J7 skills: the character's record decides the condition, the count and the effect. Hazards are the
+// Skills: the character's record decides the condition, the count and the effect. Hazards are the
 // game's own prefabs put next to the player, as in ClimbTests.
 public class SkillTests
 {
