@@ -79,8 +79,7 @@ public static class Scenes
         ui.ReviewPopupObject = Build.Button("ReviewPopup", canvas, "(review popup: rate this game?)", false);
         ui.EasterEggPageObject = Build.Button("EasterEggPage", canvas, "(easter egg page)", false);
 
-        var line = Build.Label("BestRecordLine", canvas);
-        var bestRecordLine = line.gameObject.AddComponent<BestRecordLine>();
+        var bestRecordLine = Build.Label("BestRecordLine", canvas).gameObject.AddComponent<BestRecordLine>();
         bestRecordLine.LinkedWorldCamera = camera;
         bestRecordLine.LinkedCanvas = canvas.GetComponent<Canvas>();
 

@@ -50,8 +50,8 @@ public class Stone : MonoBehaviour
         {
             if (collision.gameObject.GetComponent<Player>().StateCode == eStateId.Jump)
             {
-                float newPositionX = gameObject.transform.position.y - _box.size.y * 1.5f;
-                collision.gameObject.SetPositionY(newPositionX);
+                float newPositionY = gameObject.transform.position.y - _box.size.y * 1.5f;
+                collision.gameObject.SetPositionY(newPositionY);
             }
         }
     }

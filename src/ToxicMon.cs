@@ -114,10 +114,10 @@ public class ToxicMon : MonoBehaviour
 
     private void RayCastToDownMovingFloor(Vector3 startRayPosition, float rayLength)
     {
-        var c = Physics2D.Raycast(startRayPosition, Vector2.down, rayLength, (1 << LayerMask.NameToLayer("Floor")));
-        if(c.collider != null && c.collider.tag == "MovingFloor")
+        var hit = Physics2D.Raycast(startRayPosition, Vector2.down, rayLength, (1 << LayerMask.NameToLayer("Floor")));
+        if(hit.collider != null && hit.collider.tag == "MovingFloor")
         {
-            var mf = c.collider.gameObject.GetComponent<MovingFloor>();
+            var mf = hit.collider.gameObject.GetComponent<MovingFloor>();
             if (mf != null)
             {
                 mf.RegisterToxicMon(this);
@@ -128,8 +128,8 @@ public class ToxicMon : MonoBehaviour
 
     private void RayCastToDownFloor(Vector3 startRayPosition, float rayLength)
     {
-        var c = Physics2D.Raycast(startRayPosition, Vector2.down, rayLength, (1 << LayerMask.NameToLayer("Floor")));
-        if (null == c.collider)
+        var hit = Physics2D.Raycast(startRayPosition, Vector2.down, rayLength, (1 << LayerMask.NameToLayer("Floor")));
+        if (null == hit.collider)
         {
             MoveToDown();
         }
