@@ -6,15 +6,12 @@ public enum eTutorialState
     SideMove,
     DownJump,
     ToGameStart,
-    ReadyToTutorialEnd = ToGameStart,
 }
 
 public enum eGameMode
 {
     Origin,                 // climb to the 100th floor
     Infinite,
-    ForStage = Origin,
-    ClearFloors = Origin,
 }
 
 // The characters (their count is the number of characters).

@@ -174,7 +174,7 @@ public class LevelController
 	public void CreateNextFloor()
 	{
 		// 생성해야할 바닥이 100층을 지나게 되면, 100층만 생성하고 구름을 하나 생성한다.
-		if (_gameMode == eGameMode.ForStage && GameData.Level.FloorsToClear <= _numberOnThisFloor.Value) { return; }
+		if (_gameMode == eGameMode.Origin && GameData.Level.FloorsToClear <= _numberOnThisFloor.Value) { return; }
 
 		_numberOnThisFloor++;
 		if (_floorToNextDifficulty < _numberOnThisFloor) {
@@ -192,7 +192,7 @@ public class LevelController
 		LevelObjectInfo resultOfDice = null;
 
 		// 구름까지만 생성되면 된다. 만들기 이전에 111F에 도달 했는지 판단
-		if (_gameMode == eGameMode.ForStage && GameData.Level.FloorsToClear == _numberOnThisFloor.Value)
+		if (_gameMode == eGameMode.Origin && GameData.Level.FloorsToClear == _numberOnThisFloor.Value)
 		{
 			Create100FClearFloor();
 			return;

@@ -45,7 +45,7 @@ public class PoisonRiver : MonoBehaviour
         if (SceneDirector.Instance.Type == eDirectorType.Game)
         {
             var gameSd = SceneDirector.Instance as GameSceneDirector;
-            if (gameSd.GameMode == eGameMode.ClearFloors)
+            if (gameSd.GameMode == eGameMode.Origin)
             {
                 _limitToUpsending = gameSd.GetFloorHeight(GameData.Level.FloorsToClear - 1);
                 _limitToUpsending -= gameSd.FloorInterval;

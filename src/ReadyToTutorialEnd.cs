@@ -5,7 +5,7 @@ public class ReadyToTutorialEnd : FSMState<GameSceneDirector>
 {
     private NotiCenter.Canceller _escaperFromTutorialInput;
 
-    public ReadyToTutorialEnd() : base((int)eTutorialState.ReadyToTutorialEnd) { }
+    public ReadyToTutorialEnd() : base((int)eTutorialState.ToGameStart) { }
 
     public override void Enter(GameSceneDirector owner)
     {
