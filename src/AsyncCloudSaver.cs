@@ -13,8 +13,8 @@ public class AsyncCloudSaver : MonoBehaviour {
     }
 
     // Instantiate and initialize
-    GameObject prefab = new GameObject("AsyncCloudSaver");
-    AsyncCloudSaver script = prefab.AddComponent<AsyncCloudSaver>();
+    GameObject saverObject = new GameObject("AsyncCloudSaver");
+    AsyncCloudSaver script = saverObject.AddComponent<AsyncCloudSaver>();
     s_instance = script;
     script.Save(saveFileName, bytesToSave);
   }

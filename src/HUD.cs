@@ -110,9 +110,7 @@ public class HUD {
     public void SetCoin(int coin) {
         _coinCount = coin;
 
-        string coinString = string.Format("{0:N0}", coin);
-
-        CoinLabel.text = coinString;
+        CoinLabel.text = string.Format("{0:N0}", coin);
     }
 
     public void SetBestRecord(int floor) {

@@ -745,9 +745,9 @@ public class SettingPopup {
     this.RootFunctionButtons.SetActive(false);
 
     StringTable sTable = SceneDirector.String;
-    string filename = sTable.StringFolderNameByLanguage(sTable.Language);
-    TextAsset obj = Resources.Load<TextAsset>("Strings/" + filename + "/Staff");
-    this.StaffRollLabel.text = obj.text;
+    string folderName = sTable.StringFolderNameByLanguage(sTable.Language);
+    TextAsset textAsset = Resources.Load<TextAsset>("Strings/" + folderName + "/Staff");
+    this.StaffRollLabel.text = textAsset.text;
   }
 
   // 언어 설정 섹션으로 이동

@@ -104,15 +104,15 @@ public class LevelController
 		newObject.transform.position = _newLevelObjectPosition;
 
 		// 10개의 객체를 만들어둔다.
-		int countOfCral = 10;
+		int countOfFloors = 10;
 		if (IncludeTutorial)
 		{
-			countOfCral = 7;		// 튜토리얼 층은 3개 있으니 10 - 3 -> 7.
+			countOfFloors = 7;		// 튜토리얼 층은 3개 있으니 10 - 3 -> 7.
 			CreateTutorialFloors();
 		}
 
 		_heightOfNextFloor += _intervalHeightBetweenFloors;
-		for(int n = 1; n < countOfCral; ++n)
+		for(int n = 1; n < countOfFloors; ++n)
 		{
 			CreateNextFloor();
 		}
@@ -284,9 +284,9 @@ public class LevelController
 
 		if (createMovableFloor && _numberOnThisFloor > 10 && _objectPool.HasObject(_coinPocketPrefabPath) && (UnityEngine.Random.Range(0f, 1f) < GameData.BM.RatioToShowCoinPocket))
 		{
-			GameObject coinObject = _objectPool.Get(_coinPocketPrefabPath);
-			coinObject.SetPositionY(_newLevelObjectPosition.y + 0.4f);
-			coinObject.transform.parent = _levelRootObject.transform;
+			GameObject coinPocketObject = _objectPool.Get(_coinPocketPrefabPath);
+			coinPocketObject.SetPositionY(_newLevelObjectPosition.y + 0.4f);
+			coinPocketObject.transform.parent = _levelRootObject.transform;
 		}
 
 		GameObject additionalObject = null;

@@ -73,9 +73,8 @@ public class LevelData : ScriptableObject
         if (LevelGroupList.IsSafeIndex(destIndex))
         {
             // swap
-            LevelObjectGroup group = target;
             LevelGroupList[index] = LevelGroupList[destIndex];
-            LevelGroupList[destIndex] = group;
+            LevelGroupList[destIndex] = target;
         }
     }
 }

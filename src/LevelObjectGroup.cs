@@ -42,9 +42,8 @@ public class LevelObjectGroup
         if (LevelObjectList.IsSafeIndex(destIndex))
         {
             // swap
-            LevelObjectInfo item = target;
             LevelObjectList[index] = LevelObjectList[destIndex];
-            LevelObjectList[destIndex] = item;
+            LevelObjectList[destIndex] = target;
         }
     }
 

@@ -484,8 +484,7 @@ public class UserData
                 dice.AddEvent(cType, gachaRateRecord.GetFieldData<float>(s_gachaRateKey));
             }
         }
-        var rolled = dice.ThrowDice();
-        return rolled;
+        return dice.ThrowDice();
     }
     /// <summary>
     /// ユーザーデータに入力しゲームデータを書いたときに使う内容
@@ -862,8 +861,8 @@ public class UserData
     
     // ------------------------------------------------------------------
     #region Daily Coin gift
-    Action _onErrorNextGiftCoinToFileTime;
-    Action<long> _onNextGiftCoinToFileTime;
+    Action _onErrorCurrentFileTime;
+    Action<long> _onCurrentFileTime;
     bool _httpProcessing;
     public void CheckTimeToRewardCoin(Action<long, string> onResult, Action onError)
     {
@@ -873,8 +872,8 @@ public class UserData
                 var timeToRerward = RemainTimeToRewardCoin(fileTime);
                 if(timeToRerward > 0)
                 {
-                    var timeString = DateTime.FromFileTimeUtc(timeToRerward);
-                    var hhmmss = timeString.ToString("HH : mm : ss");
+                    var remainTime = DateTime.FromFileTimeUtc(timeToRerward);
+                    var hhmmss = remainTime.ToString("HH : mm : ss");
                     onResult.Invoke(timeToRerward, hhmmss);
                 }
                 else
@@ -890,15 +889,15 @@ public class UserData
         {
             return 0;
         }
-        int MaxCoin = GameData.BM.GetCoinInGift();
+        int giftCoin = GameData.BM.GetCoinInGift();
 
-        AddCoin(MaxCoin);
+        AddCoin(giftCoin);
         _userData.SetInt("COIN", _coinCount.Value);
         _userData.SetInt("GIFT_OPEN_COUNT", ++GiftOpenCount);
 
         RegisterLocalPushToNextGift();
         SaveTimeWithNextRewardHours(currentFileTime);
-        return MaxCoin;
+        return giftCoin;
     }
     public void RequestCurrenTime(Action<long> onFinish, Action onError)
     {
@@ -910,8 +909,8 @@ public class UserData
         else
         {
             _httpProcessing = true;
-            _onNextGiftCoinToFileTime = onFinish;
-            _onErrorNextGiftCoinToFileTime = onError;
+            _onCurrentFileTime = onFinish;
+            _onErrorCurrentFileTime = onError;
             SceneDirector.Instance.DriveCoroutine(RequestGETCoroutine());
         }
     }
@@ -946,7 +945,7 @@ public class UserData
         if(request.isNetworkError || request.isHttpError)
         {
             Debug.LogError($"[UserData+GiftCoin/RequestGETCoroutine]\n[{request.responseCode}]{request.error}");
-            _onErrorNextGiftCoinToFileTime.Invoke();
+            _onErrorCurrentFileTime.Invoke();
         }
         else
         {
@@ -959,11 +958,11 @@ public class UserData
         if(json.ContainsKey("currentFileTime"))
         {
             long requstedTime = long.Parse(json["currentFileTime"].ToString());
-            _onNextGiftCoinToFileTime.Invoke(requstedTime);
+            _onCurrentFileTime.Invoke(requstedTime);
         }
         else
         {
-            _onNextGiftCoinToFileTime.Invoke(-1L);
+            _onCurrentFileTime.Invoke(-1L);
         }
         return;
     }
