@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's built-in components the game uses: an orthographic Camera,
-// Canvas, Animator (records its parameters and the state played), Renderer / SpriteRenderer,
+// Canvas, Animator (keeps its integer parameters), Renderer / SpriteRenderer,
 // AudioSource / AudioListener (no sound is made), ParticleSystem (no particles, only its state).
 using System;
 using System.Collections.Generic;
@@ -52,8 +52,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material _material;
-
-        public bool enabled { get; set; } = true;
 
         public Material material
         {

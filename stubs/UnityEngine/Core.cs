@@ -195,14 +195,13 @@ namespace UnityEngine
         internal enum EventKind { Press, Move, Release, Key }
 
         private static readonly Queue<(EventKind kind, Vector3 position, KeyCode key)> s_events = new Queue<(EventKind, Vector3, KeyCode)>();
-        private static bool s_down, s_up, s_held;
+        private static bool s_down, s_up;
         private static KeyCode s_keyDown;
 
         public static Vector3 mousePosition { get; private set; }
 
         public static bool GetMouseButtonDown(int button) => button == 0 && s_down;
         public static bool GetMouseButtonUp(int button) => button == 0 && s_up;
-        public static bool GetMouseButton(int button) => button == 0 && s_held;
         public static bool GetKeyDown(KeyCode key) => key != KeyCode.None && s_keyDown == key;
 
         internal static void Enqueue(EventKind kind, Vector3 position, KeyCode key = KeyCode.None) => s_events.Enqueue((kind, position, key));
@@ -217,9 +216,9 @@ namespace UnityEngine
             var (kind, position, key) = s_events.Dequeue();
             switch (kind)
             {
-                case EventKind.Press: s_down = s_held = true; mousePosition = position; break;
+                case EventKind.Press: s_down = true; mousePosition = position; break;
                 case EventKind.Move: mousePosition = position; break;
-                case EventKind.Release: s_up = true; s_held = false; mousePosition = position; break;
+                case EventKind.Release: s_up = true; mousePosition = position; break;
                 case EventKind.Key: s_keyDown = key; break;
             }
         }
@@ -227,7 +226,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_events.Clear();
-            s_down = s_up = s_held = false;
+            s_down = s_up = false;
             s_keyDown = KeyCode.None;
         }
     }

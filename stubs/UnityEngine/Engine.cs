@@ -464,7 +464,6 @@ namespace UnityEngine
                         if (!operation.isDone) operation.Wait(RequestWaitMilliseconds);
                         ready = operation.isDone;
                         break;
-                    case Coroutine inner: ready = inner._done; break;
                     default: ready = true; break;
                 }
                 if (ready) Advance(coroutine);

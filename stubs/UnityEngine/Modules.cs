@@ -56,7 +56,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         private Task<HttpResponseMessage> _task;
         private bool _finished;
@@ -109,8 +109,6 @@ namespace UnityEngine.Networking
             }
             return true;
         }
-
-        public void Dispose() { }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -152,6 +150,5 @@ namespace UnityEngine.Advertisements
     // Unity Ads is not used by the game's code beyond its import.
     public static class Advertisement
     {
-        public static bool isInitialized => false;
     }
 }

@@ -68,8 +68,6 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
-        public GameObject() : this("New Game Object") { }
-
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
