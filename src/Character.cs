@@ -18,9 +18,9 @@ public class Character : MonoBehaviour {
         }
     }    
 
-    public void FlipX(bool flag)
+    public void FlipX(bool lookToRight)
     {
-        if (flag)
+        if (lookToRight)
         {
             LookObjectRoot.transform.rotation = Quaternion.Euler(0, 180, 0);
         }
@@ -99,14 +99,14 @@ public class Character : MonoBehaviour {
 
     public virtual GameObject ChangeCharacterLook(eCharacterType characterType)
     {
-        GameInfoRecord charType = GameData.CharacterInfo(characterType);
-        if (null == charType)
+        GameInfoRecord characterInfo = GameData.CharacterInfo(characterType);
+        if (null == characterInfo)
         {
             Debug.Log("[Player::ChangeLook]Unregistered character type - " + characterType);
             return null;
         }
 
-        string resourcePath = charType.GetResourcePath("Look");
+        string resourcePath = characterInfo.GetResourcePath("Look");
         GameObject prefab = Resources.Load<GameObject>(resourcePath);
         if (null == prefab)
         {

@@ -190,7 +190,7 @@ public class GameSceneDirector : SceneDirector
         Notification.AddObserver(Notifications.NeedsToObjectPooling, OnNeedsToObjectPooling);     // 플레이어의 수평 영역 이탈시 object풀링 처리
         Notification.AddObserver(Notifications.RequedtedResurrection, OnRequestedResurrection);       // 부활 요청을 옵저버로 대체
         Notification.AddObserver(Notifications.CowboyShotBySkill, OnCowboyShot);
-        Notification.AddObserver(Notifications.GameOver, (int a, object[] b) => { _gameState = eGameState.GameOver; });
+        Notification.AddObserver(Notifications.GameOver, (int notiID, object[] parameters) => { _gameState = eGameState.GameOver; });
 
         Notification.AddObserver(Notifications.NotifyingMessageOnHUD, OnNotifyingMessage);                                // AD0313
         Notification.AddObserver(Notifications.StageClear, OnStageClear);         // AD0313-100
@@ -504,7 +504,7 @@ public class GameSceneDirector : SceneDirector
         }
 
         // 선택 캐릭터 프리팹화 된 오브젝트 생성
-        GameObject characterObject = Instantiate(Resources.Load<GameObject>("Prefabs/Player")) as GameObject;
+        GameObject characterObject = Instantiate(Resources.Load<GameObject>("Prefabs/Player"));
 
         _player = characterObject.GetComponent<Player>();
 

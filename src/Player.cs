@@ -386,8 +386,7 @@ public class Player : Character
         GameObject lookObject = base.ChangeCharacterLook(characterType);
         if (null != lookObject)
         {
-            var animator = lookObject.GetComponent<Animator>();
-            LinkedAnimator = animator;
+            LinkedAnimator = lookObject.GetComponent<Animator>();
         }
 
         return lookObject;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 using CalmeRel;
 
 public class PlayerLandingStateBase : FSMState<Player>
@@ -15,7 +14,7 @@ public class PlayerLandingStateBase : FSMState<Player>
             if(owner.RigidBody != null)
                 owner.RigidBody.velocity = Vector2.zero;
             
-            if(!((Array)parameters).IsNullOrEmpty())
+            if(!parameters.IsNullOrEmpty())
                 owner.gameObject.SetPositionY((float)parameters[0]);
 
             if (!owner.IsDead())
